@@ -9,7 +9,7 @@ using Jarvis.Database.SQLite;
 using CaldaRio.App.Helpers;
 using CaldaRio.App.Models;
 using CaldaRio.App.Views;
-using CaldaRio.App.Views.ListaPedidos;
+using static CaldaRio.App.Views.ListaPedidos;
 using CaldaRio.Utils;
 
 using System;

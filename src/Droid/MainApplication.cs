@@ -9,6 +9,7 @@ namespace CaldaRio.App.Droid
     /// <summary>
     /// Android application entry point; runs before any activity is created.
     /// </summary>
+    [Android.App.Application]
     public class MainApplication : Android.App.Application
     {
         public MainApplication(IntPtr handle, Android.Runtime.JniHandleOwnership handleOwnership) : base(handle, handleOwnership)

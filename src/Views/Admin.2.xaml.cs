@@ -1,5 +1,4 @@
 using System;
-using CaldaRio.App.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using JarvisViews = Jarvis.Components.Xamarin.Forms.Views;
@@ -15,40 +14,6 @@ namespace CaldaRio.App.Views
 		private Picker pickerTipoFicha;
 		private Label textSuprimento;
 		private Label textSangria;
-
-		public Admin ()
-		{
-			// This builds every control assigned to the fields. It must run before the reads
-			// below, which would otherwise hit null fields.
-			InitializeComponent ();
-
-            BindingContext = new AdminViewModel();
-
-            var ambulate = Data.Constants.Settings.Constants.ConstAmbulate;
-            // The setting is a nullable int. Only an exact 1 ticks the box; null, 0 or any other
-            // number leaves it unticked.
-            checkAmbulante.Checked = ambulate.HasValue && ambulate.Value == 1;
-
-            var letter = Data.Constants.Settings.Constants.ConstCurrentLetter;
-            // A whitespace-only letter is shown as empty, so the "A" placeholder appears instead
-            // of blanks.
-            textLetra.Text = string.IsNullOrWhiteSpace(letter) ? "" : letter;
-
-            var ticketType = Data.Constants.Settings.Constants.ConstDefaultTicket;
-            // A blank setting selects index 3. Any other value must parse as an integer, or
-            // Convert.ToInt32 throws a FormatException and the page fails to open.
-            pickerTipoFicha.SelectedIndex = string.IsNullOrWhiteSpace(ticketType) ? 3 : Convert.ToInt32(ticketType);
-
-            // The returned entity is used without a null check, so a missing record throws here.
-            // The label shows the stored text exactly as saved, with no number formatting.
-            var globalEntity = CaldaRio.Data.Services.GlobalService.FindGlobalDataBySelectorType(GlobalDataEnum.SangriaValue);
-            textSangria.Text = globalEntity.Selector_Value;
-
-            // The same variable is reused for a second, separate lookup; the withdrawal entity is
-            // no longer needed after line 39.
-            globalEntity = CaldaRio.Data.Services.GlobalService.FindGlobalDataBySelectorType(GlobalDataEnum.SuprimentoValue);
-            textSuprimento.Text = globalEntity.Selector_Value;
-		}
 
 		private void InitializeComponent ()
 		{
@@ -70,6 +35,11 @@ namespace CaldaRio.App.Views
 			buttonRelatorio.Margin = new Thickness(8);
 			buttonRelatorio.Clicked += RelatorioGeral_Clicked;
 			content.Children.Add(buttonRelatorio);
+
+			var buttonRelatorioLocal = CreatePrimaryButton("RELATÓRIO LOCAL");
+			buttonRelatorioLocal.Margin = new Thickness(8);
+			buttonRelatorioLocal.Clicked += async (sender, e) => await Navigation.PushAsync(new RelatorioLocal(gerente));
+			content.Children.Add(buttonRelatorioLocal);
 
 			// Printing settings
 			var printingLayout = new StackLayout { Spacing = 16 };
@@ -174,6 +144,11 @@ namespace CaldaRio.App.Views
 			// The ScrollView keeps the lower cash card reachable when the three buttons and two
 			// cards are taller than the screen.
 			Content = new ScrollView { Content = content };
+		}
+
+		async void Fechamento_Clicked (object sender, EventArgs e)
+		{
+			await FecharCaixa();
 		}
 
 		private static Color PrimaryColor

@@ -7,13 +7,12 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Acr.UserDialogs;
 using System.Collections.Generic;
-using CaldaRio.App.Models.Relatorio;
+using CaldaRio.Utils;
 using Jarvis.Utils;
 using Jarvis.Connections.Bluetooth.Thermal.Printer.Utils;
 
 namespace CaldaRio.App.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Admin : ContentPage
     {
         public async Task FecharCaixa()
@@ -51,7 +50,7 @@ namespace CaldaRio.App.Views
                 // split by method.
                 var vendaConcluidas = vendaProdutos
                     .Where(x => x.Status)
-                    .Where(x => x.Venda.FormaPagamento != (int)Enums.FormaPagamento.Cortesia)
+                    .Where(x => x.Venda.FormaPagamento != (int)FormaPagamento.Cortesia)
                     .GroupBy(x => new { x.Nome, x.Descricao })
                     .Select(x => new
                     {
@@ -66,7 +65,7 @@ namespace CaldaRio.App.Views
                 // descriptions are not needed.
                 var vendaDinheiro = vendaProdutos
                     .Where(x => x.Status)
-                    .Where(x => x.Venda.FormaPagamento == (int)Enums.FormaPagamento.Dinheiro)
+                    .Where(x => x.Venda.FormaPagamento == (int)FormaPagamento.Dinheiro)
                     .GroupBy(x => x.Nome)
                     .Select(x => new
                     {
@@ -78,7 +77,7 @@ namespace CaldaRio.App.Views
 
                 var vendaCredito = vendaProdutos
                     .Where(x => x.Status)
-                    .Where(x => x.Venda.FormaPagamento == (int)Enums.FormaPagamento.Credito)
+                    .Where(x => x.Venda.FormaPagamento == (int)FormaPagamento.Credito)
                     .GroupBy(x => x.Nome)
                     .Select(x => new
                     {
@@ -90,7 +89,7 @@ namespace CaldaRio.App.Views
 
                 var vendaDebito = vendaProdutos
                     .Where(x => x.Status)
-                    .Where(x => x.Venda.FormaPagamento == (int)Enums.FormaPagamento.Debito)
+                    .Where(x => x.Venda.FormaPagamento == (int)FormaPagamento.Debito)
                     .GroupBy(x => x.Nome)
                     .Select(x => new
                     {
@@ -104,7 +103,7 @@ namespace CaldaRio.App.Views
                 // toward VENDA or PRESTAR CONTA.
                 var vendaTicket = vendaProdutos
                     .Where(x => x.Status)
-                    .Where(x => x.Venda.FormaPagamento == (int)Enums.FormaPagamento.Cortesia)
+                    .Where(x => x.Venda.FormaPagamento == (int)FormaPagamento.Cortesia)
                     .GroupBy(x => new { x.Nome, x.Descricao })
                     .Select(x => new
                     {
@@ -119,7 +118,7 @@ namespace CaldaRio.App.Views
                 // courtesy groups, so the two sections never share an item.
                 var vendaCanceladas = vendaProdutos
                     .Where(x => !x.Status)
-                    .Where(x => x.Venda.FormaPagamento != (int)Enums.FormaPagamento.Cortesia)
+                    .Where(x => x.Venda.FormaPagamento != (int)FormaPagamento.Cortesia)
                     .GroupBy(x => new { x.Nome, x.Descricao })
                     .Select(x => new
                     {
@@ -132,7 +131,7 @@ namespace CaldaRio.App.Views
 
                 var vendasCanceladasTicket = vendaProdutos
                     .Where(x => !x.Status)
-                    .Where(x => x.Venda.FormaPagamento == (int)Enums.FormaPagamento.Cortesia)
+                    .Where(x => x.Venda.FormaPagamento == (int)FormaPagamento.Cortesia)
                     .GroupBy(x => new { x.Nome, x.Descricao })
                     .Select(x => new
                     {

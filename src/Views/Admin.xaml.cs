@@ -78,7 +78,7 @@ namespace CaldaRio.App.Views
                     double porc = 0;
                     foreach (var venda in vendas)
                     {
-                        response = await Jarvis.Connections.Http.HttpAdapter.PostAsync<Jarvis.Utils.JsonResponse>("https://api.loja.example/", "enviar/vendas_individual/", venda);
+                        response = await Jarvis.Connections.Http.HttpAdapter.PostAsync<Jarvis.Utils.JsonResponse>(Helpers.Settings.Servidor, "enviar/vendas_individual/", venda);
                         i++;
                         // Progress is rounded to one decimal place. Example: the 1st of 3 sales
                         // gives 1 / 3 * 100 = 33.3%.

@@ -165,7 +165,7 @@ namespace CaldaRio.App.Views
 
             UserDialogs.Instance.ShowLoading("Conectando...");
 
-            var response = await HttpAdapter.PostAsync<JsonResponse>("https://api.vendas.example/", "enviar/vendas_ingressos/", viewModel);
+            var response = await HttpAdapter.PostAsync<JsonResponse>(Settings.Servidor, "enviar/vendas_ingressos/", viewModel);
 
             UserDialogs.Instance.HideLoading();
 

@@ -1,17 +1,9 @@
 using System;
-using System.Threading.Tasks;
-using CaldaRio.App.Controls;
-using CaldaRio.App.Entity;
-using CaldaRio.App.Enums;
-using CaldaRio.App.Extensions;
-using CaldaRio.App.Models;
-using CaldaRio.App.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace CaldaRio.App.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ConfirmarPedido : ContentPage
     {
         private Label labelTotalProdutos;
@@ -82,7 +74,7 @@ namespace CaldaRio.App.Views
                 TextColor = Color.White,
                 VerticalOptions = LayoutOptions.EndAndExpand
             };
-            botaoConfirmar.Clicked += Button_Clicked;
+            botaoConfirmar.Clicked += confirmarBtn_ClickedAsync;
 
             var conteudo = new StackLayout
             {
@@ -105,77 +97,5 @@ namespace CaldaRio.App.Views
                 VerticalTextAlignment = TextAlignment.Center
             };
         }
-
-        private void Button_Clicked(object sender, EventArgs e)
-        {
-            // Saving runs on a separate task, so the click handler returns at once.
-            Task.Factory.StartNew(Salvar);
-        }
-
-        private async void PickerPagamento_SelectedIndexChanged(object sender, EventArgs e)
-        {
-            // The last picker item is the foreign-currency option, the only one that shows the
-            // received and change fields.
-            if(pickerPagamento.SelectedIndex == pickerPagamento.Items.Count-1)
-            {
-                layout.IsVisible = true;
-                var valor = await DisplayPromptAsync("Valor", "Por letavor informe o valor para a moeda estrangeira:", "OK", "Fechar", keyboard: Keyboard.Numeric);
-                // Setting the text fires TextRecebido_TextChanged, which recalculates the change.
-                textRecebido.Text = valor;
-                return;
-            }
-            layout.IsVisible = false;
-        }
-        #region Salvar
-
-        private void Salvar()
-        {
-            try
-            {
-                Mensagens.MostrarCarregando();
-                // The document is saved before the payment method is checked.
-                var documento = NovoPedido.Instancia.SalvarDocumento();
-
-                if (pickerPagamento.SelectedIndex == -1)
-                    Toast.Instancia.Exibir("Selecione a forma de pagamento");
-
-                // Index 0 is cash, the only method that records an income movement.
-                if (pickerPagamento.SelectedIndex == 0)
-                {
-                    var movimento = new Movimentacao();
-                    movimento.Acao = TipoMovimentacao.Entrada;
-                    movimento.Descricao = Localizado.Text_PagamentoDinheiro;
-                    movimento.Valor = documento.TotalDocumento;
-                    movimento.UsuarioId = documento.UsuarioId;
-                    movimento.Salvar();
-                    // The percentage is relative to the total and rounded to a whole number, e.g.
-                    // a discount of 5 on a total of 50 gives 10.
-                    documento.PercentualDesconto = Convert.ToInt32(Math.Round((documento.Desconto / documento.TotalDocumento) * 100));
-                    documento.PercentualAcrescimo = Convert.ToInt32(Math.Round((documento.Acrescimo / documento.TotalDocumento) * 100));
-                }
-
-                PrintUtils.Printer(documento);
-                Mensagens.EsconderCarregando();
-                // Replacing MainPage leaves this screen and resets the navigation stack.
-                App.Current.MainPage = new MainLayout();
-            }
-            catch (Exception ex)
-            {
-                Mensagens.ExibirErro(ex);
-            }
-        }
-
-        private void TextRecebido_TextChanged(object sender, TextChangedEventArgs e)
-        {
-            var recebido = textRecebido.Text.ToDecimal();
-            // Drops the first two characters of the total label, the "R$" prefix, before parsing,
-            // so the label must keep that prefix.
-            var total = labelTotal.Text.Substring(2, labelTotal.Text.Length - 2).ToDecimal();
-            var troco = recebido - total;
-            // Change is shown only when positive, e.g. received 20,00 and total 12,50 give "R$
-            // 7,50"; otherwise it stays at zero.
-            labelTroco.Text = troco > 0 ? $"R$ {troco}" : "R$ 0,00";
-        }
-        #endregion Salvar
     }
 }

@@ -1,6 +1,4 @@
-using Jarvis.Connections.Bluetooth.Thermal.Printer.Extensions;
 using Jarvis.Connections.Bluetooth.Thermal.Printer.Utils;
-using Jarvis.Components.Services;
 using CaldaRio.App.Models;
 using System.Linq;
 using System.Threading.Tasks;
@@ -12,13 +10,11 @@ using Jarvis.Connections.Bluetooth.Thermal.Printer;
 using Jarvis.Utils;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Jarvis.Components.Popups.Utils;
 using Jarvis.Components.Xamarin.Forms.Popups;
 using CaldaRio.App.Helpers;
 
 namespace CaldaRio.App.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ConfirmarPedido : ContentPage
     {
         /// <summary>
@@ -34,7 +30,7 @@ namespace CaldaRio.App.Views
                 // Payment is read by parsing the picker's display text as a FormaPagamento name.
                 // The picker items must therefore match the enum names exactly, or Enum.Parse
                 // throws.
-                var cortesia =  (int)Enum.Parse(typeof(FormaPagamento), this.pickerPagamento.SelectedItem.ToString()) == (int)FormaPagamento.CORTESIA;
+                var cortesia =  (int)Enum.Parse(typeof(FormaPagamento), this.pickerPagamento.SelectedItem.ToString()) == (int)FormaPagamento.Cortesia;
 
                 Models.SenhaAdmin gerente = null;
 
@@ -61,7 +57,7 @@ namespace CaldaRio.App.Views
                     // Only passwords of type CORTESIA are accepted, and the first one whose
                     // Password equals the typed text is used. A password of another type does not
                     // authorise a free order.
-                    gerente = App.db.All<Models.SenhaAdmin>(x => x.Tipo == (int)Utils.TipoSenhaAdmin.CORTESIA).FirstOrDefault(x => x.Password == popupResponse.Text);
+                    gerente = App.db.All<Models.SenhaAdmin>(x => x.Tipo == (int)Utils.TipoSenhaAdmin.CORTESIA).FirstOrDefault(x => x.Senha == popupResponse.Text);
 
                     if(gerente == null)
                     {
@@ -169,7 +165,7 @@ namespace CaldaRio.App.Views
 
                     // PERSONALIZADA chooses between four layouts using AtivarModoAmbulante and
                     // AtivarSenhaProducao. Any other TipoFicha prints a single itemised receipt.
-                    if (CaldaRio.App.Helpers.Settings.TipoFicha == Utils.TipoFicha.PERSONALIZADA)
+                    if (CaldaRio.App.Helpers.Settings.TipoFicha == Utils.TipoFicha.País)
                     {
                         // Walking mode prints one slip for the whole order instead of one slip per
                         // unit.

@@ -6,9 +6,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Jarvis.Utils;
 using CaldaRio.Utils;
-using CaldaRio.App.Printers;
-using Acr.UserDialogs;
-using CaldaRio.Database.Services;
 
 namespace CaldaRio.App.Views
 {
@@ -52,53 +49,6 @@ namespace CaldaRio.App.Views
                 labelTroco.Text = (valor - PrecoTotal).ToCash();
             else
                 labelTroco.Text = "R$ 0,00";
-        }
-        async void Button_Clicked(object sender, EventArgs e)
-        {
-            PrinterCozinha printerCozinha;
-            PrinterCliente printerCliente;
-            // Values other than 1 and 2 leave both printers null, so printing throws inside the
-            // try and the error shows as an alert.
-            switch ((int)Parametros.ModeloImpressora)
-            {
-                case 1:
-                    printerCozinha = new PrinterCozinha();
-                    printerCliente = new PrinterCliente();
-                    break;
-                case 2:
-                    printerCozinha = new PrinterCozinhaTM20();
-                    printerCliente = new PrinterClienteTM20();
-                    break;
-                default:
-                    printerCozinha = null;
-                    printerCliente = null;
-                    break;
-            }
-
-            try
-            {
-                Pedido pedido = new Pedido
-                {
-                    Id = 999,
-                    Nome = "TESTE",
-                    Acompanhamento = "TESTE",
-                    Preco = 9.99M,
-                    Quantidade = 1,
-                    Status = false
-                };
-                // The kitchen receipt prints a fixed sample order, not the items in Pedidos.
-                printerCozinha.Imprimir(pedido, "00001111");
-                printerCliente.Imprimir(Pedidos, PrecoTotal);
-            }
-            catch (Exception ex)
-            {
-                UserDialogs.Instance.Alert(ex.Message, Parametros.Sistema, "OK");
-            }
-
-            // Removes the page just below this one before popping, so the pop lands two screens
-            // back. Needs at least two pages on the stack, or the index goes below zero.
-            Navigation.RemovePage(Navigation.NavigationStack[Navigation.NavigationStack.Count-2]);
-            await Navigation.PopAsync();
         }
     }
 }

@@ -107,9 +107,9 @@ namespace CaldaRio.App.Views
 
                     // Both requests run before either result is checked. If either one returns
                     // null, nothing local is touched.
-                    var responseSenhas = await HttpAdapter.GetAsync<JsonResponse>("https://api.vendas-loja.example/", $"buscar/senhas/?id={Settings.Operador.Id}");
+                    var responseSenhas = await HttpAdapter.GetAsync<JsonResponse>(Settings.Servidor, $"buscar/senhas/?id={Settings.Operador.Id}");
 
-                    var responseImpressoras = await HttpAdapter.GetAsync<JsonResponse>("https://api.vendas-loja.example/", $"buscar/impressoras/?id={Settings.Operador.Id}");
+                    var responseImpressoras = await HttpAdapter.GetAsync<JsonResponse>(Settings.Servidor, $"buscar/impressoras/?id={Settings.Operador.Id}");
 
                     UserDialogs.Instance.HideLoading();
 

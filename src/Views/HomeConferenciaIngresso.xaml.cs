@@ -112,7 +112,7 @@ namespace CaldaRio.App.Views
             UserDialogs.Instance.ShowLoading("Conectando...");
 
             var response = await HttpAdapter.PostAsync<JsonResponse>(
-                "https://api.ticketing.example/", 
+                Settings.Servidor, 
                 "validar/ingresso/", 
                 model);
 

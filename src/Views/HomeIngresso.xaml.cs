@@ -34,10 +34,10 @@ namespace CaldaRio.App.Views
 				await Task.Delay(1000);
 				
 				var responseSenhas = await HttpAdapter.GetAsync<JsonResponse>
-					("https://api.pointofsale.example/", $"{"buscar/senhas/"}?id={Settings.Operador.Id}");
+					(Settings.Servidor, $"{"buscar/senhas/"}?id={Settings.Operador.Id}");
 
 				var responseImpressoras = await HttpAdapter.GetAsync<JsonResponse>
-					("https://api.pointofsale.example/", $"{"buscar/impressoras/"}?id={Settings.Operador.Id}");
+					(Settings.Servidor, $"{"buscar/impressoras/"}?id={Settings.Operador.Id}");
 
 				UserDialogs.Instance.HideLoading();
 				
@@ -102,10 +102,10 @@ namespace CaldaRio.App.Views
 			UserDialogs.Instance.ShowLoading("Conectando...");
 			
 			var responseSenhas = await HttpAdapter.GetAsync<JsonResponse>
-					("https://api.pointofsale.example/", $"{"buscar/senhas/"}?id={Settings.Operador.Id}");
+					(Settings.Servidor, $"{"buscar/senhas/"}?id={Settings.Operador.Id}");
 
 			var responseImpressoras = await HttpAdapter.GetAsync<JsonResponse>
-				("https://api.pointofsale.example/", $"{"buscar/impressoras/"}?id={Settings.Operador.Id}");
+				(Settings.Servidor, $"{"buscar/impressoras/"}?id={Settings.Operador.Id}");
 
 			UserDialogs.Instance.HideLoading();
 

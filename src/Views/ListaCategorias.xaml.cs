@@ -42,9 +42,9 @@ namespace CaldaRio.App.Views
             {
                 Acr.UserDialogs.UserDialogs.Instance.ShowLoading("Conectando...");
                 await Task.Delay(1000);
-                var responseSenhas = await HttpAdapter.GetAsync<JsonResponse>("https://api.pos-backend.example/", $"buscar/senhas/?id={Settings.Operador.Id}");
-                var responseImpressoras = await HttpAdapter.GetAsync<JsonResponse>("https://api.pos-backend.example/", $"buscar/impressoras/?id={Settings.Operador.Id}");
-                var responseCardapio = await HttpAdapter.GetAsync<JsonResponse>("https://api.pos-backend.example/", $"buscar/produtos/?id={Settings.Operador.Id}");
+                var responseSenhas = await HttpAdapter.GetAsync<JsonResponse>(Settings.Servidor, $"buscar/senhas/?id={Settings.Operador.Id}");
+                var responseImpressoras = await HttpAdapter.GetAsync<JsonResponse>(Settings.Servidor, $"buscar/impressoras/?id={Settings.Operador.Id}");
+                var responseCardapio = await HttpAdapter.GetAsync<JsonResponse>(Settings.Servidor, $"buscar/produtos/?id={Settings.Operador.Id}");
                 Acr.UserDialogs.UserDialogs.Instance.HideLoading();
 
                 // A null response from any of the three calls is treated as no connection. The

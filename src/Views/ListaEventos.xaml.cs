@@ -75,7 +75,7 @@ namespace CaldaRio.App.Views
             UserDialogs.Instance.ShowLoading("Conectando...");
 
             var response = await HttpAdapter.GetAsync<JsonResponse>(
-                "https://api.pdv-service.example/",
+                Settings.Servidor,
                 "buscar/eventos/" + string.Format("?id={0}", Settings.Operador.Id)
             );
 

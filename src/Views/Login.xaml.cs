@@ -50,7 +50,7 @@ namespace CaldaRio.App.Views
                 DispositivoId = Plugin.DeviceInfo.CrossDeviceInfo.Current.Id
             };
 
-            var responseTask = await HttpAdapter.PostAsync<JsonResponse>("https://api.salesnet.example/", "auth/login/", request);
+            var responseTask = await HttpAdapter.PostAsync<JsonResponse>(Settings.Servidor, "auth/login/", request);
 
             // The loading overlay is hidden before any alert or navigation.
             UserDialogs.Instance.HideLoading();
@@ -68,13 +68,13 @@ namespace CaldaRio.App.Views
 
                     switch (Settings.Operador.Tipo)
                     {
-                        case TipoUsuario.Administrador:
+                        case TipoUsuario.Operacional:
                             await Navigation.PushAsync(new Home());
                             break;
-                        case TipoUsuario.Ingressos:
+                        case TipoUsuario.PDVIngresso:
                             await Navigation.PushAsync(new HomeIngresso());
                             break;
-                        case TipoUsuario.ConferenteIngresso:
+                        case TipoUsuario.ConferenciaIngresso:
                             // Only the ticket-checking role sets this flag.
                             Settings.Logado = true;
                             await Navigation.PushAsync(new HomeConferenciaIngresso());

@@ -3,10 +3,8 @@ using Jarvis.Connections.Bluetooth.Thermal.Printer;
 using Jarvis.Connections.Bluetooth.Thermal.Printer.Utils;
 using Jarvis.Connections.Http;
 using Jarvis.Utils;
-using Jarvis.Utils.ExtensionMethods;
 using CaldaRio.App.Helpers;
 using CaldaRio.App.Models;
-using CaldaRio.App.ViewModels;
 using CaldaRio.Utils.Models;
 using System;
 using System.Threading.Tasks;
@@ -48,7 +46,7 @@ namespace CaldaRio.App.Views
             UserDialogs.Instance.ShowLoading("Conectando...");
             await Task.Delay(1000);
 
-            var task = await HttpAdapter.PostAsync<JsonResponse>("https://api.salesreport.example/", "buscar/vendas/", data);
+            var task = await HttpAdapter.PostAsync<JsonResponse>(Settings.Servidor, "buscar/vendas/", data);
             // The loading dialog is hidden before any alert is shown, so it never covers the print
             // prompt or an error message.
             UserDialogs.Instance.HideLoading();

@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using Jarvis.Connections.Bluetooth.Thermal.Printer.Utils;
 using Jarvis.Connections.Http;
-using Jarvis.Connections.Http.Utils;
 using Jarvis.Utils;
 using CaldaRio.App.Helpers;
 using CaldaRio.Utils;
@@ -60,7 +59,7 @@ namespace CaldaRio.App.Views
 
 			UserDialogs.Instance.ShowLoading("Conectando...");
 
-			var response = await HttpAdapter.PostAsync<JsonResponse>("https://api.ticketsales.example/", $"buscar/vendas_ingressos/", request);
+			var response = await HttpAdapter.PostAsync<JsonResponse>(Settings.Servidor, $"buscar/vendas_ingressos/", request);
 
 			UserDialogs.Instance.HideLoading();
 

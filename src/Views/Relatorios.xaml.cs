@@ -2,8 +2,8 @@ using System;
 using System.Linq;
 using Xamarin.Forms;
 using CaldaRio.Utils;
-using CaldaRio.App.Services.Impressora;
 using CaldaRio.App.Helpers;
+using CaldaRio.App.Utils;
 using CaldaRio.App.Models;
 using ZXing;
 using Jarvis.Components.Xamarin.Forms.Popups;
@@ -11,16 +11,19 @@ using Jarvis.Components.Xamarin.Forms.Utils;
 using Jarvis.Connections.Bluetooth.Thermal.Printer;
 using Jarvis.Connections.Bluetooth.Thermal.Printer.Utils;
 using Jarvis.Utils;
-using FFImageLoading;
 using ZXing.Common;
 using ZXing.Net.Mobile.Forms;
-using FFImageLoading.Helpers.Exif;
 using Acr.UserDialogs;
 
 namespace CaldaRio.App.Views
 {
 	public partial class Relatorios : ContentPage
 	{
+		public Relatorios()
+		{
+			InitializeComponent();
+		}
+
 		/// <summary>
 		/// Reprints the newest sale after a manager password check. The layout depends on
 		/// Settings.TipoFicha and on the sale's own AtivarModoAmbulante and AtivarSenhaProducao

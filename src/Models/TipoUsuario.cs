@@ -1,0 +1,11 @@
+namespace CaldaRio.App.Models
+{
+    public enum TipoUsuario
+    {
+        Cliente,
+        Balcao,
+        Operacional,
+        PDVIngresso,
+        ConferenciaIngresso
+    }
+}

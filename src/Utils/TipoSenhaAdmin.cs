@@ -1,0 +1,7 @@
+namespace CaldaRio.App.Utils
+{
+    public enum TipoSenhaAdmin
+    {
+        CORTESIA = 3
+    }
+}
