@@ -1,8 +1,5 @@
 using System;
 using System.Linq;
-using System.Net.Http;
-using System.Net.Http.Json;
-using System.Text.Json;
 using CaldaRio.App.Helpers;
 using CaldaRio.App.Models;
 using CaldaRio.App.Views;
@@ -17,17 +14,6 @@ namespace CaldaRio.Tests
     /// </summary>
     public class JobTests
     {
-        internal static JsonElement Post(Session s, string path, object body)
-        {
-            using var http = new HttpClient();
-            var answer = http.PostAsJsonAsync($"http://127.0.0.1:{s.Port}/{path}", body).Result.Content.ReadFromJsonAsync<JsonElement>().Result;
-            Assert.True(answer.GetProperty("IsSuccess").GetBoolean(), answer.ToString());
-            return answer.GetProperty("Data");
-        }
-
-        internal static string Periodo() =>
-            $"set dataInicio {DateTime.Today.AddDays(-1):dd/MM/yyyy}\nset horaInicio 00:00\nset dataTermino {DateTime.Today.AddDays(1):dd/MM/yyyy}\nset horaTermino 23:59";
-
         [Fact]
         public void J01_SignIn()
         {
@@ -209,7 +195,7 @@ namespace CaldaRio.Tests
             s.Sell("Bebidas", "Debito", "Agua");
             Assert.Contains("Vendas enviadas com sucesso!", s.Run("answer OK", "tap Admin", "answer 3333", "tap ENVIAR DADOS", "answer Sim"));
             Assert.All(App.db.All<Venda>(), x => Assert.True(x.Enviado));
-            var servidor = Post(s, "buscar/vendas/", new { OperadorId = 1, DataInicio = DateTime.Today.AddDays(-1), DataTermino = DateTime.Today.AddDays(1) });
+            var servidor = s.Post("buscar/vendas/", new { OperadorId = 1, DataInicio = DateTime.Today.AddDays(-1), DataTermino = DateTime.Today.AddDays(1) });
             Assert.Equal(16m, servidor.GetProperty("Vendas").GetDecimal());
             Assert.Contains("Nenhuma venda para enviar!", s.Run("answer OK", "tap ENVIAR DADOS"));
         }
@@ -220,7 +206,7 @@ namespace CaldaRio.Tests
             using var s = Session.Pdv();
             s.Sell("Caldos", "Credito", "Caldo Verde", "Caldo de Feijao");
             s.Run("answer OK", "tap Admin", "answer 3333", "tap ENVIAR DADOS", "answer Sim", "answer OK", "tap RELATÓRIO GERAL");
-            s.Run(Periodo().Split('\n'));
+            s.Run(Session.Periodo);
             Assert.Contains("Imprimir relatório?", s.Run("tap BUSCAR"));
             Assert.Contains("Relatório impresso com sucesso!", s.Run("answer Sim"));
             var impresso = s.Printed();
@@ -299,7 +285,7 @@ namespace CaldaRio.Tests
             var impresso = s.Printed(Session.Bilheteria);
             Assert.Equal(2, impresso.Split("Pista").Length - 1);
             Assert.Contains("R$ 50,00", impresso);
-            var relatorio = Post(s, "buscar/vendas_ingressos/", new { OperadorId = 2, EventoId = 1, DataInicio = DateTime.Today.AddDays(-1), DataTermino = DateTime.Today.AddDays(1) });
+            var relatorio = s.Post("buscar/vendas_ingressos/", new { OperadorId = 2, EventoId = 1, DataInicio = DateTime.Today.AddDays(-1), DataTermino = DateTime.Today.AddDays(1) });
             Assert.Equal(2, relatorio[0].GetProperty("Quantidade").GetInt32());
         }
 
@@ -307,12 +293,12 @@ namespace CaldaRio.Tests
         public void J18_TicketSalesReport()
         {
             using var s = new Session();
-            Post(s, "enviar/vendas_ingressos/", new { IngressoId = 2, Qnt = 3, OperadorId = 2, DispositivoId = "x", FormaPagamento = 1 });
-            Post(s, "enviar/vendas_ingressos/", new { IngressoId = 1, Qnt = 1, OperadorId = 2, DispositivoId = "x", GerenteId = 2, FormaPagamento = 3 });
+            s.Post("enviar/vendas_ingressos/", new { IngressoId = 2, Qnt = 3, OperadorId = 2, DispositivoId = "x", FormaPagamento = 1 });
+            s.Post("enviar/vendas_ingressos/", new { IngressoId = 1, Qnt = 1, OperadorId = 2, DispositivoId = "x", GerenteId = 2, FormaPagamento = 3 });
             s.SignIn("bilheteria");
             s.Connect("CONFIGURAÇÕES", Session.Bilheteria, "Impressora Bilheteria");
             s.Run("tap EVENTOS", "tap Festival de Verao > RELATÓRIO");
-            s.Run(Periodo().Split('\n'));
+            s.Run(Session.Periodo);
             Assert.Contains("Relatório impresso com sucesso!", s.Run("tap BUSCAR", "answer Sim"));
             var impresso = s.Printed(Session.Bilheteria);
             Assert.Matches(@"0003 Camarote\s+R\$ 360,00", impresso);
@@ -324,8 +310,8 @@ namespace CaldaRio.Tests
         public void J19_CheckATicket()
         {
             using var s = new Session();
-            var pista = Post(s, "enviar/vendas_ingressos/", new { IngressoId = 1, Qnt = 1, OperadorId = 2, DispositivoId = "x", FormaPagamento = 0 })[0];
-            var imprensa = Post(s, "enviar/vendas_ingressos/", new { IngressoId = 3, Qnt = 1, OperadorId = 2, DispositivoId = "x", FormaPagamento = 0 })[0];
+            var pista = s.Post("enviar/vendas_ingressos/", new { IngressoId = 1, Qnt = 1, OperadorId = 2, DispositivoId = "x", FormaPagamento = 0 })[0];
+            var imprensa = s.Post("enviar/vendas_ingressos/", new { IngressoId = 3, Qnt = 1, OperadorId = 2, DispositivoId = "x", FormaPagamento = 0 })[0];
             s.SignIn("portaria");
             string Validar(string codigo) => s.Run("tap VALIDAR INGRESSO", $"scan {codigo}", "show");
 

@@ -117,7 +117,7 @@ namespace CaldaRio.Tests
             Assert.DoesNotContain("Agua", local);
 
             s.Run("tap Fechar", "tap ENVIAR DADOS", "answer Sim", "answer OK");
-            var servidor = JobTests.Post(s, "buscar/vendas/", new { OperadorId = 1, DataInicio = DateTime.Today.AddDays(-1), DataTermino = DateTime.Today.AddDays(1) });
+            var servidor = s.Post("buscar/vendas/", new { OperadorId = 1, DataInicio = DateTime.Today.AddDays(-1), DataTermino = DateTime.Today.AddDays(1) });
             Assert.Equal((12m, 12m, 0m, 6m, 4m, 1), (servidor.GetProperty("Vendas").GetDecimal(), servidor.GetProperty("Dinheiro").GetDecimal(),
                 servidor.GetProperty("Debito").GetDecimal(), servidor.GetProperty("Cortesia").GetDecimal(),
                 servidor.GetProperty("Cancelado").GetDecimal(), servidor.GetProperty("QntCancelados").GetInt32()));

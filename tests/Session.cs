@@ -2,7 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Net.Http.Json;
 using System.Net.Sockets;
+using System.Text.Json;
 using CaldaRio.Host;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
@@ -56,6 +59,26 @@ namespace CaldaRio.Tests
         /// Runs the commands in order and returns what they printed, a line each.
         /// </summary>
         public string Run(params string[] commands) => string.Join("\n", commands.SelectMany(c => phone.Run(c)));
+
+        /// <summary>
+        /// The date and time pickers of a report set from yesterday to tomorrow.
+        /// </summary>
+        public static readonly string[] Periodo =
+        {
+            $"set dataInicio {DateTime.Today.AddDays(-1):dd/MM/yyyy}", "set horaInicio 00:00",
+            $"set dataTermino {DateTime.Today.AddDays(1):dd/MM/yyyy}", "set horaTermino 23:59"
+        };
+
+        /// <summary>
+        /// Asks the server stand-in directly, and returns the answer's data.
+        /// </summary>
+        public JsonElement Post(string path, object body)
+        {
+            using var http = new HttpClient();
+            var answer = http.PostAsJsonAsync($"http://127.0.0.1:{Port}/{path}", body).Result.Content.ReadFromJsonAsync<JsonElement>().Result;
+            Assert.True(answer.GetProperty("IsSuccess").GetBoolean(), answer.ToString());
+            return answer.GetProperty("Data");
+        }
 
         public string Printed(string mac = Balcao)
         {
