@@ -138,6 +138,8 @@ namespace CaldaRio.Tests
             var lista = s.Run("answer OK", "show");
             Assert.DoesNotContain("Caldo Verde", lista);
             Assert.Contains("Caldo de Feijao", lista);
+            s.Run("type pesquisar feijao", "tap 0001 Caldo de Feijao", "type pesquisar", "tap CANCELAR FICHAS", "answer Sim", "answer OK");
+            Assert.DoesNotContain("Caldo de Feijao", s.Run("show"));
         }
 
         [Fact]
@@ -223,7 +225,9 @@ namespace CaldaRio.Tests
             Assert.Contains("Envie as vendas realizadas para o servidor antes de fechar o caixa.", s.Run("answer OK", "tap Admin", "answer 3333", "tap FECHAMENTO DE CAIXA"));
             s.Run("answer OK", "tap ENVIAR DADOS", "answer Sim", "answer OK", "tap FECHAMENTO DE CAIXA");
             Assert.Contains("Deseja imprimir a 2ª via?", s.Run("answer Sim"));
-            Assert.Contains("page: Login", s.Run("answer Não"));
+            var login = s.Run("answer Não", "show");
+            Assert.Contains("page: Login", login);
+            Assert.DoesNotContain("menu:", login);
             Assert.Contains("FECHAMENTO CAIXA", s.Printed());
             Assert.Empty(App.db.All<Venda>());
             Assert.False(Settings.Logado);
@@ -244,7 +248,7 @@ namespace CaldaRio.Tests
 
             s.Run("answer OK", "tap Vender", "tap Caldos", "tap Caldo Verde", "tap Configurações");
             Assert.Contains("Finalize o pedido ou limpe o carrinho antes de mudar o modo de impressão.", s.Run("tap Ativar senha de produção"));
-            s.Run("answer OK");
+            Assert.DoesNotContain("alert:", s.Run("answer OK"));
             Assert.False(Settings.AtivarSenhaProducao);
         }
 

@@ -492,12 +492,10 @@ namespace CaldaRio.App.Views
                         // can be tried again.
                         await App.LimparDados();
 
-                        // The navigation stack is rebuilt with Login on top and this page removed,
-                        // so Back cannot return to the admin screen after closing.
-                        await Navigation.PopToRootAsync();
-                        await Navigation.PushAsync(new Login());
-
-                        Navigation.RemovePage(this);
+                        // The app's page is replaced with a Login that stands alone, as at a start
+                        // with no one signed in, so Back cannot return to the admin screen or to
+                        // the closed session's menu after closing.
+                        Application.Current.MainPage = new NavigationPage(new Login());
 
                         printer = null;
                         imagem = null;

@@ -174,9 +174,14 @@ namespace CaldaRio.App.Views
 							await App.db.EditAsync(item);
 
 							// The loop walks the snapshot taken with ToList, so removing from the
-							// bound collection here does not disturb the iteration.
+							// page's collection here does not disturb the iteration.
 							this.produtos.Remove(item);
 						}
+
+						// A search shows a filtered copy that does not follow the removals, so it
+						// is run again over the tickets left.
+						if (list.ItemsSource != this.produtos)
+							SearchBar_TextChanged(searchBar, new TextChangedEventArgs(null, searchBar.Text));
 						// ----------------------------------------
 
 						// Restaurando o texto do botão

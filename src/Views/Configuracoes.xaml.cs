@@ -47,8 +47,8 @@ namespace CaldaRio.App.Views
             // Setting SelectedItem raises SelectedIndexChanged, which writes the same type back to
             // Settings and to Printer.Type before the page is shown.
             pickerTipoImpressora.SelectedItem = Settings.TipoImpressora;
-            // Setting Checked here can raise CheckedChanged; with pending orders the saved value
-            // is pushed back and the warning can appear while the page is still being built.
+            // Setting Checked here can raise CheckedChanged with the saved value, which the
+            // handler ignores.
             checkSenhaProducao.Checked = Settings.AtivarSenhaProducao;
         }
 
@@ -163,6 +163,11 @@ namespace CaldaRio.App.Views
 
         async void CheckSenhaProducao_CheckedChanged(object sender, bool e)
         {
+            // The box showing the saved value again (on building the page or on reverting it
+            // below) changes nothing.
+            if (e == Settings.AtivarSenhaProducao)
+                return;
+
             // Switching production tickets is refused while ListaPedidos.Pedidos holds any order,
             // so the open orders keep the print mode they started with.
             if (ListaPedidos.Pedidos.Any())
@@ -171,8 +176,8 @@ namespace CaldaRio.App.Views
 
                 await Navigation.PushAsync(new ListaPedidos());
 
-                // Reverting the box raises CheckedChanged again with the old value; if orders are
-                // still pending, that call warns again and pushes ListaPedidos a second time.
+                // Reverting the box raises CheckedChanged again with the saved value, which returns
+                // at once.
                 checkSenhaProducao.Checked = !e;
             }
             else
