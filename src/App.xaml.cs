@@ -81,9 +81,11 @@ namespace CaldaRio.App
         {
             UserDialogs.Instance.ShowLoading("Limpando dados...");
             await Task.Delay(1000);
-            // Removes the tables themselves, not just their rows. The constructor's CreateTables
-            // is what creates them.
+            // Removes the tables themselves, not just their rows, then creates them again as the
+            // constructor does, so the app goes on in the same run.
             await db.RemoveAllTablesAsync();
+            db.CreateTables(typeof(SenhaAdmin), typeof(Cardapio), typeof(Categoria), typeof(Produto),
+                typeof(Venda), typeof(VendaProduto), typeof(Impressora));
 
             Settings.Logado = false;
             Settings.Operador = null;
@@ -161,6 +163,7 @@ namespace CaldaRio.App
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
                 await page.DisplayAlert(null, ex.Message, "OK");
                 return false;
             }

@@ -186,6 +186,7 @@ namespace CaldaRio.Tests
             Assert.Contains("1a VIA", s.Printed());
             Assert.Contains("2a VIA", s.Printed());
             Assert.Equal(10m, Settings.Sangria);
+            Assert.Contains("Não há este valor disponível!", s.Run("tap Sangria (-)", "answer 1"));
         }
 
         [Fact]
@@ -197,7 +198,7 @@ namespace CaldaRio.Tests
             s.Sell("Bebidas", "Debito", "Agua");
             Assert.Contains("Vendas enviadas com sucesso!", s.Run("answer OK", "tap Admin", "answer 3333", "tap ENVIAR DADOS", "answer Sim"));
             Assert.All(App.db.All<Venda>(), x => Assert.True(x.Enviado));
-            var servidor = s.Post("buscar/vendas/", new { OperadorId = 1, DataInicio = DateTime.Today.AddDays(-1), DataTermino = DateTime.Today.AddDays(1) });
+            var servidor = s.Post("buscar/vendas/", new { OperadorId = 1, DataInicio = DateTime.Now.AddHours(-1), DataTermino = DateTime.Now.AddHours(1) });
             Assert.Equal(16m, servidor.GetProperty("Vendas").GetDecimal());
             Assert.Contains("Nenhuma venda para enviar!", s.Run("answer OK", "tap ENVIAR DADOS"));
         }

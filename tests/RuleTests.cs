@@ -63,7 +63,7 @@ namespace CaldaRio.Tests
         }
 
         [Fact]
-        public void SenhaDeProducao_AdvancesOnlyAfterPrinting()
+        public void SenhaDeProducao_AdvancesOncePerStoredSale()
         {
             using var s = Session.Pdv();
             Settings.AtivarSenhaProducao = true;
@@ -71,8 +71,11 @@ namespace CaldaRio.Tests
             // Without a menu there is no logo or footer, so printing fails after the sale is stored.
             App.db.RemoveAllAsync<Cardapio>().Wait();
             Assert.Contains("Erro ao imprimir!", s.Sell("Caldos", "Dinheiro", "Caldo Verde"));
+            // The stored sale is closed, so it cannot be confirmed again under the same number.
+            Assert.Contains("page: Categorias", s.Run("answer OK"));
             Assert.Single(App.db.All<Venda>());
-            Assert.Equal(5, Settings.SenhaProducao);
+            Assert.Equal(6, Settings.SenhaProducao);
+            Assert.Empty(CaldaRio.App.Views.ListaPedidos.Pedidos);
         }
 
         [Fact]

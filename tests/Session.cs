@@ -30,6 +30,15 @@ namespace CaldaRio.Tests
 
         public string Started { get; private set; }
 
+        /// <summary>
+        /// The phone's zone, three hours behind UTC, so that a local time taken for UTC shows.
+        /// </summary>
+        static Session()
+        {
+            Environment.SetEnvironmentVariable("TZ", "America/Sao_Paulo");
+            TimeZoneInfo.ClearCachedData();
+        }
+
         public Session(bool server = true)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -61,12 +70,12 @@ namespace CaldaRio.Tests
         public string Run(params string[] commands) => string.Join("\n", commands.SelectMany(c => phone.Run(c)));
 
         /// <summary>
-        /// The date and time pickers of a report set from yesterday to tomorrow.
+        /// The date and time pickers of a report set from an hour ago to an hour ahead.
         /// </summary>
-        public static readonly string[] Periodo =
+        public static string[] Periodo => new[]
         {
-            $"set dataInicio {DateTime.Today.AddDays(-1):dd/MM/yyyy}", "set horaInicio 00:00",
-            $"set dataTermino {DateTime.Today.AddDays(1):dd/MM/yyyy}", "set horaTermino 23:59"
+            $"set dataInicio {DateTime.Now.AddHours(-1):dd/MM/yyyy}", $"set horaInicio {DateTime.Now.AddHours(-1):HH:mm}",
+            $"set dataTermino {DateTime.Now.AddHours(1):dd/MM/yyyy}", $"set horaTermino {DateTime.Now.AddHours(1):HH:mm}"
         };
 
         /// <summary>

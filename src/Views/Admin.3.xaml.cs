@@ -154,13 +154,8 @@ namespace CaldaRio.App.Views
                 return;
             }
 
-            // number stays 0 whenever TryParse failed, so any single letter that passed the check
-            // above also ends up as "A" here, not only blank input and "0".
-            if (string.IsNullOrWhiteSpace(textLetra) || number == 0) textLetra = "A";
-
-            // Digits 1 to 9 are stored as typed; anything else goes through Alphabet.Get, so a
-            // multi-digit number such as "12" is never stored as the number itself.
-            Configuration.TDFSFi = int.TryParse(textLetra, out int n) && n > 0 && n < 10 ? textLetra : Alphabet.Get(textLetra);
+            // Blank input and the number 0 become "A"; a single letter is kept.
+            if (string.IsNullOrWhiteSpace(textLetra) || int.TryParse(textLetra, out number) && number == 0) textLetra = "A";
 
             // The password must parse as an unsigned integer with exactly six digits once printed,
             // so leading zeros are lost: "012345" becomes 12345 and fails. Zero is the one
@@ -171,11 +166,15 @@ namespace CaldaRio.App.Views
             }
             else
             {
-                // The sale letter was already saved above, so a bad password still leaves the new
-                // letter in place while the slip type stays unchanged.
+                // Nothing is saved yet, so a bad password leaves the letter and the slip type
+                // unchanged.
                 DisplayMessage("Senha inválida.");
                 return;
             }
+
+            // Digits 1 to 9 are stored as typed; anything else goes through Alphabet.Get, so a
+            // multi-digit number such as "12" is never stored as the number itself.
+            Configuration.TDFSFi = int.TryParse(textLetra, out int n) && n > 0 && n < 10 ? textLetra : Alphabet.Get(textLetra);
 
             // The slip-type label printed below maps 0 to mixed, 1 to debit/credit and any other
             // index to street vendor, including -1 when nothing is picked.

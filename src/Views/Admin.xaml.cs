@@ -62,9 +62,9 @@ namespace CaldaRio.App.Views
                         // so the payload has no sale-to-item-to-sale cycle.
                         foreach (var vendaProduto in venda.VendaProduto)
                             vendaProduto.Venda = null;
-                        // Dates go out in local time. This changes the in-memory copy, and a sale
-                        // the server accepts is saved back with the converted date.
-                        venda.DataVenda = venda.DataVenda.ToLocalTime();
+                        // Dates go out in local time: the stored date is the local time of the sale,
+                        // and it comes back from the database with no kind, so it is marked local.
+                        venda.DataVenda = DateTime.SpecifyKind(venda.DataVenda, DateTimeKind.Local);
                     }
                     UserDialogs.Instance.ShowLoading("Conectando...");
                     await Task.Delay(1000);
@@ -143,11 +143,12 @@ namespace CaldaRio.App.Views
         async void ButtonSuprimento_Clicked(object sender, EventArgs e)
         {
             // The popup reports whether it is already open, so a second tap does not stack another
-            // entry dialog; the flag is cleared below on every path that reaches the end of the
-            // method.
+            // entry dialog; the flag is cleared as soon as the dialog closes, and a skipped tap
+            // leaves it alone.
             if (!Popup.IsOpen)
             {
                 var result = await Popup.Entry(this, "ADICIONAR VALOR", Color.FromHex("#2196F3"), Color.White, "valor (R$)", "Este campo é obrigatório", Jarvis.Components.Xamarin.Forms.Utils.EntryKeyboardType.Numerical, false);
+                Popup.IsOpen = false;
                 if (result.Result)
                 {
                     // Text that is not a number leaves the total unchanged and only shows a
@@ -163,7 +164,6 @@ namespace CaldaRio.App.Views
                         await DisplayAlert(null, "Informe um valor válido!", "OK");
                 }
             }
-            Popup.IsOpen = false;
         }
         async void ButtonSangria_Clicked(object sender, EventArgs e)
         {
@@ -176,18 +176,20 @@ namespace CaldaRio.App.Views
                 await DisplayAlert(null, "Nenhuma venda realizada!", "OK");
                 return;
             }
-            // The early returns inside this block exit before the flag is cleared.
+            // The flag is cleared as soon as the dialog closes, so the early returns below leave
+            // it cleared.
             if (!Popup.IsOpen)
             {
                 var result = await Popup.Entry(this, "RETIRAR VALOR", Color.FromHex("#2196F3"), Color.White, "valor (R$)", "Este campo é obrigatório", Jarvis.Components.Xamarin.Forms.Utils.EntryKeyboardType.Numerical, false);
+                Popup.IsOpen = false;
                 if (result.Result)
                 {
                     if (decimal.TryParse(result.Text, out decimal valor))
                     {
                         // The ceiling is the sum of every stored sale read above, sent or not,
-                        // plus all cash added. Example: sales of 40.00 and 25.50 with 10.00 added
-                        // allow at most 75.50. Earlier withdrawals are not subtracted here.
-                        if (valor >  (vendas.Sum(x => x.PrecoTotal) + Helpers.Settings.Suprimento))
+                        // plus all cash added, less earlier withdrawals. Example: sales of 40.00
+                        // and 25.50 with 10.00 added and 5.00 withdrawn allow at most 70.50.
+                        if (valor >  (vendas.Sum(x => x.PrecoTotal) + Helpers.Settings.Suprimento - Helpers.Settings.Sangria))
                         {
                             await DisplayAlert(null, "Não há este valor disponível!", "OK");
                             return;
@@ -298,7 +300,6 @@ namespace CaldaRio.App.Views
                         await DisplayAlert(null, "Informe um valor válido!", "OK");
                 }
             }
-            Popup.IsOpen = false;
         }
     }
 }

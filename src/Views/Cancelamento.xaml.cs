@@ -53,8 +53,8 @@ namespace CaldaRio.App.Views
 
 		// Filtrando as fichas na lista
 		private void SearchBar_TextChanged(object sender, TextChangedEventArgs e) =>
-			list.ItemsSource = produtos.Where(x => x.Data.Nome.ToLower().Trim().Contains(e.NewTextValue?.ToLower().Trim())
-											 || (!string.IsNullOrEmpty(x.Data.Descricao) && x.Data.Descricao.ToLower().Trim().Contains(e.NewTextValue?.ToLower().Trim())));
+			list.ItemsSource = produtos.Where(x => x.Data.Nome.ToLower().Trim().Contains((e.NewTextValue ?? "").ToLower().Trim())
+											 || (!string.IsNullOrEmpty(x.Data.Descricao) && x.Data.Descricao.ToLower().Trim().Contains((e.NewTextValue ?? "").ToLower().Trim())));
 		// ----------------------------------------
 
 		// Clicando no botão de cancelar

@@ -119,6 +119,7 @@ namespace CaldaRio.App.Views
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
                 await DisplayAlert(null, ex.Message, "OK");
             }
         }

@@ -260,6 +260,10 @@ namespace CaldaRio.App.Views
                 UserDialogs.Instance.HideLoading();
 
                 await DisplayAlert(null, "Erro ao imprimir! Verifique se o dispositivo está conectado à impressora!", "OK");
+
+                // The server has already recorded the sale, so the page is closed as on success
+                // and confirming again cannot sell the same tickets twice.
+                await Navigation.PopAsync();
             }
         }
     }

@@ -97,6 +97,8 @@ namespace CaldaRio.App.Views
                     return;
                 }
 
+                Venda newVenda = null;
+
                 try
                 {
                     // The loading overlay stays up through saving and printing, and is hidden on
@@ -108,7 +110,7 @@ namespace CaldaRio.App.Views
                     // they are at this moment. SenhaProducao is stored before the increment below,
                     // so it matches the number printed on the tickets. GerenteId is null unless
                     // this is a free order.
-                    var newVenda = new Venda()
+                    newVenda = new Venda()
                     {
                         DataVenda = DateTime.Now.ToLocalTime(),
                         Quantidade = this.Pedidos.Sum(x => x.Quantidade),
@@ -497,9 +499,8 @@ namespace CaldaRio.App.Views
                         await printer.PrintNewLine();
                     }                    
 
-                    // The production number only advances after every print call has returned. If
-                    // printing throws, the catch below runs, this line is skipped, and the sale
-                    // and its items stay saved.
+                    // The production number advances once the sale is printed. If printing throws,
+                    // the sale and its items stay saved, and the catch below closes the order.
                     if (Settings.AtivarSenhaProducao)
                         Settings.SenhaProducao++;
 
@@ -514,6 +515,16 @@ namespace CaldaRio.App.Views
                 {
                     Acr.UserDialogs.UserDialogs.Instance.HideLoading();
                     await DisplayAlert(null, "Erro ao imprimir! Verifique se o dispositivo está conectado à impressora!", "OK");
+
+                    // A sale already stored is closed as on success, so confirming again cannot
+                    // store it twice under the same production number; REIMPRIMIR prints it.
+                    if (newVenda?.Id > 0)
+                    {
+                        if (Settings.AtivarSenhaProducao)
+                            Settings.SenhaProducao++;
+                        this.Pedidos.Clear();
+                        await Navigation.PopToRootAsync();
+                    }
                 }
             }
         }        

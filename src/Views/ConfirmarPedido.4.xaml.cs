@@ -27,10 +27,6 @@ namespace CaldaRio.App.Views
         {
             BtnConfirmar.SetLoading(true);
 
-            // The sales counter is reset before the post is attempted, so it is already zero even
-            // when the post then fails.
-            Settings.Vendas = 0;
-
             UserDialogs.Instance.ShowLoading("Conectando...");
             await Task.Delay(1000);
 
@@ -44,6 +40,9 @@ namespace CaldaRio.App.Views
             {
                 if (response.IsSuccess)
                 {
+                    // The sales counter is reset only once the post succeeded.
+                    Settings.Vendas = 0;
+
                     UserDialogs.Instance.ShowLoading("Conectando...");
                     await Task.Delay(1000);
 
@@ -252,7 +251,7 @@ namespace CaldaRio.App.Views
 
                             foreach (var item in Pedido.VendaProdutos)
                             {
-                                printer.Justify("1 -", $"{item.Produto.Nome}")
+                                printer.Justify($"{item.Quantidade:0.###} -", $"{item.Produto.Nome}")
                                     .Justify("", item.Produto.IEC);
 
                                 if (item.IsBonificado)

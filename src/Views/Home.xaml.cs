@@ -127,16 +127,16 @@ namespace CaldaRio.App.Views
                             return;
                         }
 
+                        var senhas = responseSenhas.Deserialize<List<SenhaAdmin>>();
+                        var impressoras = responseImpressoras.Deserialize<List<Impressora>>();
+
                         UserDialogs.Instance.ShowLoading("Gravando dados...");
                         await Task.Delay(1000);
 
                         // Local passwords and printers are deleted only after both downloads
-                        // succeeded, then replaced with the server lists.
+                        // succeeded and were read, then replaced with the server lists.
                         await App.db.RemoveAllAsync<SenhaAdmin>();
                         await App.db.RemoveAllAsync<Impressora>();
-
-                        var senhas = responseSenhas.Deserialize<List<SenhaAdmin>>();
-                        var impressoras = responseImpressoras.Deserialize<List<Impressora>>();
 
                         await App.db.AddRangeAsync(senhas);
                         await App.db.AddRangeAsync(impressoras);

@@ -121,17 +121,17 @@ namespace CaldaRio.App.Views
 				}
 				else
 				{
+					var resultDB = responseSenhas.Deserialize<List<SenhaAdmin>>();
+					var impressoras = responseImpressoras.Deserialize<List<Impressora>>();
+
 					UserDialogs.Instance.ShowLoading("Gravando dados...");
 
 					await Task.Delay(1000);
 
-					// Existing rows are removed before inserting, so a resync replaces the stored
-					// data instead of appending to it.
+					// Existing rows are removed before inserting, once both lists were read, so a
+					// resync replaces the stored data instead of appending to it.
 					await App.db.RemoveAllAsync<SenhaAdmin>();
 					await App.db.RemoveAllAsync<Impressora>();
-
-					var resultDB = responseSenhas.Deserialize<List<SenhaAdmin>>();
-					var impressoras = responseImpressoras.Deserialize<List<Impressora>>();
 
 					await App.db.AddRangeAsync(resultDB);
 					await App.db.AddRangeAsync(impressoras);

@@ -39,8 +39,8 @@ namespace CaldaRio.App.Views
             var data = new RelatorioFichaRequest()
             {
                 OperadorId = Settings.Operador.Id,
-                DataInicio = inicio.ToLocalTime(),
-                DataTermino = termino.ToLocalTime()
+                DataInicio = DateTime.SpecifyKind(inicio, DateTimeKind.Local),
+                DataTermino = DateTime.SpecifyKind(termino, DateTimeKind.Local)
             };
 
             UserDialogs.Instance.ShowLoading("Conectando...");

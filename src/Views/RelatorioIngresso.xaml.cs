@@ -53,8 +53,8 @@ namespace CaldaRio.App.Views
 			{
 				OperadorId = Settings.Operador.Id,
 				EventoId = evento.Id,
-				DataInicio = inicio.ToLocalTime(),
-				DataTermino = termino.ToLocalTime()
+				DataInicio = DateTime.SpecifyKind(inicio, DateTimeKind.Local),
+				DataTermino = DateTime.SpecifyKind(termino, DateTimeKind.Local)
 			};
 
 			UserDialogs.Instance.ShowLoading("Conectando...");
@@ -161,8 +161,7 @@ namespace CaldaRio.App.Views
 
 					await printer.PrintLineDivider();
 
-					// These lines print the picked values, not the ToLocalTime values sent in the
-					// request.
+					// These lines print the picked values, the same ones sent in the request.
 					await printer.PrintCustom("DE: " + inicio.ToString("dd/MM/yyyy - HH:mm:ss"), PrintFontSize.X1, PrintAlignment.Center);
 					await printer.PrintCustom("ATE: " + termino.ToString("dd/MM/yyyy - HH:mm:ss"), PrintFontSize.X1, PrintAlignment.Center);
 
