@@ -24,6 +24,10 @@ namespace CaldaRio.App
         public static ISQLiteDatabase db;
         public static IDevice device = null;
 
+        // The stored tables: made at start, and again after LimparDados drops them.
+        static readonly Type[] tabelas = { typeof(SenhaAdmin), typeof(Cardapio), typeof(Categoria), typeof(Produto),
+            typeof(Venda), typeof(VendaProduto), typeof(Impressora) };
+
         public App()
         {
             InitializeComponent();
@@ -34,8 +38,7 @@ namespace CaldaRio.App
 
             // Static, so LimparDados works on this same connection.
             db = new SQLiteDatabase("CaldaRio.db", null, "CaldaRio");
-            db.CreateTables(typeof(SenhaAdmin), typeof(Cardapio), typeof(Categoria), typeof(Produto),
-                typeof(Venda), typeof(VendaProduto), typeof(Impressora));
+            db.CreateTables(tabelas);
 
             if (Settings.Logado)
             {
@@ -84,8 +87,7 @@ namespace CaldaRio.App
             // Removes the tables themselves, not just their rows, then creates them again as the
             // constructor does, so the app goes on in the same run.
             await db.RemoveAllTablesAsync();
-            db.CreateTables(typeof(SenhaAdmin), typeof(Cardapio), typeof(Categoria), typeof(Produto),
-                typeof(Venda), typeof(VendaProduto), typeof(Impressora));
+            db.CreateTables(tabelas);
 
             Settings.Logado = false;
             Settings.Operador = null;
