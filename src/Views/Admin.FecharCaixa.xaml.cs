@@ -239,9 +239,9 @@ namespace CaldaRio.App.Views
                         await printer.PrintImage(imagem);
 
                         await printer.PrintLineDivider();
-                        await printer.PrintCustom("FECHAMENTO CAIXA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.DoubleHeight_DoubleWidth, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
-                        await printer.PrintCustom("1a VIA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Bold, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
-                        await printer.PrintCustom(logo.Rodape3, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Bold, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
+                        await printer.PrintCustom("FECHAMENTO CAIXA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Large, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
+                        await printer.PrintCustom("1a VIA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Tiny, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
+                        await printer.PrintCustom(logo.Rodape3, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Tiny, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                         await printer.PrintLineDivider();
 
                         // gerente is a member of this page set outside this method. If it is null,
@@ -252,7 +252,7 @@ namespace CaldaRio.App.Views
                         await printer.PrintDateTime(Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Left);
                         await printer.PrintLineDivider();
 
-                        await printer.PrintTextNewLine($"VENDA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
+                        await printer.PrintTextNewLine($"VENDA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                         await printer.PrintLineDivider();
                         foreach (var item in ticket)
                         {
@@ -274,20 +274,20 @@ namespace CaldaRio.App.Views
 
                         // Grand total of paid sales. ToCash(0) is called with a different argument
                         // than the other amounts; its formatting lives in the helper.
-                        await printer.PrintCustom(ticket.Sum(x => x.PrecoTotal).ToCash(0), Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.DoubleHeight_DoubleWidth, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
+                        await printer.PrintCustom(ticket.Sum(x => x.PrecoTotal).ToCash(0), Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Large, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                         await printer.PrintLineDivider();
 
                         await printer.PrintLeftRightAlign("SUPRIMENTO (+)", CaldaRio.App.Helpers.Settings.Suprimento.ToCash());
                         await printer.PrintLeftRightAlign("SANGRIA (-)", CaldaRio.App.Helpers.Settings.Sangria.ToCash());
                         await printer.PrintLineDivider();
 
-                        await printer.PrintTextNewLine($"PRESTAR CONTA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
+                        await printer.PrintTextNewLine($"PRESTAR CONTA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                         // Cash to account for = sales + suprimento - sangria. Example: 500.00 +
                         // 50.00 - 120.00 = 430.00.
-                        await printer.PrintCustom((ticket.Sum(x => x.PrecoTotal) + CaldaRio.App.Helpers.Settings.Suprimento - CaldaRio.App.Helpers.Settings.Sangria).ToCash(), Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.DoubleHeight_DoubleWidth, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
+                        await printer.PrintCustom((ticket.Sum(x => x.PrecoTotal) + CaldaRio.App.Helpers.Settings.Suprimento - CaldaRio.App.Helpers.Settings.Sangria).ToCash(), Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Large, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                         await printer.PrintLineDivider();
 
-                        await printer.PrintTextNewLine($"CORTESIA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
+                        await printer.PrintTextNewLine($"CORTESIA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                         await printer.PrintLineDivider();
                         foreach (var item in cortesia)
                         {
@@ -301,7 +301,7 @@ namespace CaldaRio.App.Views
                         await printer.PrintLeftRightAlign("QUANTIDADE", cortesia.Sum(x => x.Quantidade).ToString());
                         await printer.PrintLineDivider();
 
-                        await printer.PrintTextNewLine($"CANCELADO", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
+                        await printer.PrintTextNewLine($"CANCELADO", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                         await printer.PrintLineDivider();
                         foreach (var item in cancelado)
                         {
@@ -315,7 +315,7 @@ namespace CaldaRio.App.Views
                         await printer.PrintLeftRightAlign("QUANTIDADE", cancelado.Sum(x => x.Quantidade).ToString());
                         await printer.PrintLineDivider();
 
-                        await printer.PrintTextNewLine($"CORTESIA CANCELADA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
+                        await printer.PrintTextNewLine($"CORTESIA CANCELADA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                         await printer.PrintLineDivider();
                         foreach (var item in cortesiaCancelada)
                         {
@@ -335,12 +335,12 @@ namespace CaldaRio.App.Views
                         await printer.PrintNewLine();
                         await printer.PrintLineDivider();
 
-                        await printer.PrintTextNewLine($"ASS. OPERADOR", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
+                        await printer.PrintTextNewLine($"ASS. OPERADOR", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
 
                         await printer.PrintNewLine(); await printer.PrintNewLine(); await printer.PrintNewLine();
                         await printer.PrintLineDivider();
 
-                        await printer.PrintTextNewLine($"ASS. GERENTE", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
+                        await printer.PrintTextNewLine($"ASS. GERENTE", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
 
                         await printer.PrintLineDivider();
 
@@ -348,15 +348,15 @@ namespace CaldaRio.App.Views
                         // vendaProdutos is known to be non-empty only through the earlier vendas
                         // check. If there are sales with no products, First() throws and the error
                         // branch runs.
-                        await printer.PrintCustom($"DE: {vendaProdutos.OrderBy(x => x.Venda.DataVenda).First().Venda.DataVenda.AddHours(3).ToString("dd/MM/yyyy - HH:mm:ss")}", PrintFontSize.Normal, PrintAlignment.Centre);
+                        await printer.PrintCustom($"DE: {vendaProdutos.OrderBy(x => x.Venda.DataVenda).First().Venda.DataVenda.AddHours(3).ToString("dd/MM/yyyy - HH:mm:ss")}", PrintFontSize.Normal, PrintAlignment.Center);
                         // The end time is the moment of printing, so the first and second copies
                         // can show different ATE values.
-                        await printer.PrintCustom($"ATE: {DateTime.Now.ToString("dd/MM/yyyy - HH:mm:ss")}", PrintFontSize.Normal, PrintAlignment.Centre);
+                        await printer.PrintCustom($"ATE: {DateTime.Now.ToString("dd/MM/yyyy - HH:mm:ss")}", PrintFontSize.Normal, PrintAlignment.Center);
 
                         await printer.PrintNewLine();
                         await printer.PrintNewLine();
 
-                        await printer.PrintTextNewLine($"CORTE AQUI", PrintAlignment.Centre);
+                        await printer.PrintTextNewLine($"CORTE AQUI", PrintAlignment.Center);
                         await printer.PrintLineDivider();
 
                         // Feeds paper past the tear bar so "CORTE AQUI" can be cut.
@@ -377,9 +377,9 @@ namespace CaldaRio.App.Views
                             await printer.PrintImage(imagem);
 
                             await printer.PrintLineDivider();
-                            await printer.PrintCustom("FECHAMENTO CAIXA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.DoubleHeight_DoubleWidth, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
-                            await printer.PrintCustom("2a VIA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Bold, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
-                            await printer.PrintCustom(logo.Rodape3, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Bold, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
+                            await printer.PrintCustom("FECHAMENTO CAIXA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Large, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
+                            await printer.PrintCustom("2a VIA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Tiny, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
+                            await printer.PrintCustom(logo.Rodape3, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Tiny, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                             await printer.PrintLineDivider();
 
                             await printer.PrintTextNewLine($"GERENTE: {gerente.Nome}", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Left);
@@ -388,7 +388,7 @@ namespace CaldaRio.App.Views
                             await printer.PrintDateTime(Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Left);
                             await printer.PrintLineDivider();
 
-                            await printer.PrintTextNewLine($"VENDA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
+                            await printer.PrintTextNewLine($"VENDA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                             await printer.PrintLineDivider();
                             foreach (var item in ticket)
                             {
@@ -406,18 +406,18 @@ namespace CaldaRio.App.Views
                             await printer.PrintLeftRightAlign("QUANTIDADE", ticket.Sum(x => x.Quantidade).ToString());
                             await printer.PrintLineDivider();
 
-                            await printer.PrintCustom(ticket.Sum(x => x.PrecoTotal).ToCash(0), Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.DoubleHeight_DoubleWidth, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
+                            await printer.PrintCustom(ticket.Sum(x => x.PrecoTotal).ToCash(0), Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Large, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                             await printer.PrintLineDivider();
 
                             await printer.PrintLeftRightAlign("SUPRIMENTO (+)", CaldaRio.App.Helpers.Settings.Suprimento.ToCash());
                             await printer.PrintLeftRightAlign("SANGRIA (-)", CaldaRio.App.Helpers.Settings.Sangria.ToCash());
                             await printer.PrintLineDivider();
 
-                            await printer.PrintTextNewLine($"PRESTAR CONTA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
-                            await printer.PrintCustom((ticket.Sum(x => x.PrecoTotal) + CaldaRio.App.Helpers.Settings.Suprimento - CaldaRio.App.Helpers.Settings.Sangria).ToCash(), Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.DoubleHeight_DoubleWidth, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
+                            await printer.PrintTextNewLine($"PRESTAR CONTA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
+                            await printer.PrintCustom((ticket.Sum(x => x.PrecoTotal) + CaldaRio.App.Helpers.Settings.Suprimento - CaldaRio.App.Helpers.Settings.Sangria).ToCash(), Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Large, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                             await printer.PrintLineDivider();
 
-                            await printer.PrintTextNewLine($"CORTESIA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
+                            await printer.PrintTextNewLine($"CORTESIA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                             await printer.PrintLineDivider();
                             foreach (var item in cortesia)
                             {
@@ -431,7 +431,7 @@ namespace CaldaRio.App.Views
                             await printer.PrintLeftRightAlign("QUANTIDADE", cortesia.Sum(x => x.Quantidade).ToString());
                             await printer.PrintLineDivider();
 
-                            await printer.PrintTextNewLine($"CANCELADO", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
+                            await printer.PrintTextNewLine($"CANCELADO", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                             await printer.PrintLineDivider();
                             foreach (var item in cancelado)
                             {
@@ -445,7 +445,7 @@ namespace CaldaRio.App.Views
                             await printer.PrintLeftRightAlign("QUANTIDADE", cancelado.Sum(x => x.Quantidade).ToString());
                             await printer.PrintLineDivider();
 
-                            await printer.PrintTextNewLine($"CORTESIA CANCELADA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
+                            await printer.PrintTextNewLine($"CORTESIA CANCELADA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                             await printer.PrintLineDivider();
                             foreach (var item in cortesiaCancelada)
                             {
@@ -464,22 +464,22 @@ namespace CaldaRio.App.Views
                             await printer.PrintNewLine();
                             await printer.PrintLineDivider();
 
-                            await printer.PrintTextNewLine($"ASS. OPERADOR", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
+                            await printer.PrintTextNewLine($"ASS. OPERADOR", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
 
                             await printer.PrintNewLine(); await printer.PrintNewLine(); await printer.PrintNewLine();
                             await printer.PrintLineDivider();
 
-                            await printer.PrintTextNewLine($"ASS. GERENTE", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Centre);
+                            await printer.PrintTextNewLine($"ASS. GERENTE", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
 
                             await printer.PrintLineDivider();
 
-                            await printer.PrintCustom($"DE: {vendaProdutos.OrderBy(x => x.Venda.DataVenda).First().Venda.DataVenda.AddHours(3).ToString("dd/MM/yyyy - HH:mm:ss")}", PrintFontSize.Normal, PrintAlignment.Centre);
-                            await printer.PrintCustom($"ATE: {DateTime.Now.ToString("dd/MM/yyyy - HH:mm:ss")}", PrintFontSize.Normal, PrintAlignment.Centre);
+                            await printer.PrintCustom($"DE: {vendaProdutos.OrderBy(x => x.Venda.DataVenda).First().Venda.DataVenda.AddHours(3).ToString("dd/MM/yyyy - HH:mm:ss")}", PrintFontSize.Normal, PrintAlignment.Center);
+                            await printer.PrintCustom($"ATE: {DateTime.Now.ToString("dd/MM/yyyy - HH:mm:ss")}", PrintFontSize.Normal, PrintAlignment.Center);
 
                             await printer.PrintNewLine();
                             await printer.PrintNewLine();
 
-                            await printer.PrintTextNewLine($"CORTE AQUI", PrintAlignment.Centre);
+                            await printer.PrintTextNewLine($"CORTE AQUI", PrintAlignment.Center);
                             await printer.PrintLineDivider();
 
                             await printer.PrintNewLine(); await printer.PrintNewLine(); await printer.PrintNewLine();

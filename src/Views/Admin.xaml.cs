@@ -216,16 +216,16 @@ namespace CaldaRio.App.Views
                                 // The first copy has a fixed layout: title, copy label, footer,
                                 // manager, operator, device id, date and time, amount, then blank
                                 // signature spaces for operator and manager and a cut line.
-                                await printer.PrintCustom("SANGRIA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Width, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
-                                await printer.PrintCustom("1a VIA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Height, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
-                                await printer.PrintCustom(cardapio.Rodape3, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Height, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
+                                await printer.PrintCustom("SANGRIA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Large, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
+                                await printer.PrintCustom("1a VIA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Tiny, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
+                                await printer.PrintCustom(cardapio.Rodape3, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Tiny, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                                 await printer.PrintLineDivider();
                                 await printer.PrintTextNewLine("GERENTE: " + gerente.Nome, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Left);
                                 await printer.PrintTextNewLine("OPERADOR: " + Helpers.Settings.Operador.Nome, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Left);
                                 await printer.PrintTextNewLine("IMEI: " + Helpers.Settings.Operador.DispositivoId.ToUpper(), Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Left);
                                 await printer.PrintDateTime(Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Left);
                                 await printer.PrintLineDivider();
-                                await printer.PrintCustom(valor.ToCash(), Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Width, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
+                                await printer.PrintCustom(valor.ToCash(), Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Large, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                                 await printer.PrintLineDivider();
                                 await printer.PrintNewLine();
                                 await printer.PrintNewLine();
@@ -250,16 +250,16 @@ namespace CaldaRio.App.Views
                                 if (await DisplayAlert(null, "Deseja imprimir a 2ª via?", "Sim", "Não"))
                                 {
                                     UserDialogs.Instance.ShowLoading("Imprimindo...");
-                                    await printer.PrintCustom("SANGRIA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Width, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
-                                    await printer.PrintCustom("2a VIA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Height, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
-                                    await printer.PrintCustom(cardapio.Rodape3, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Height, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
+                                    await printer.PrintCustom("SANGRIA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Large, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
+                                    await printer.PrintCustom("2a VIA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Tiny, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
+                                    await printer.PrintCustom(cardapio.Rodape3, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Tiny, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                                     await printer.PrintLineDivider();
                                     await printer.PrintTextNewLine("GERENTE: " + gerente.Nome, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Left);
                                     await printer.PrintTextNewLine("OPERADOR: " + Helpers.Settings.Operador.Nome, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Left);
                                     await printer.PrintTextNewLine("IMEI: " + Helpers.Settings.Operador.DispositivoId.ToUpper(), Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Left);
                                     await printer.PrintDateTime(Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Left);
                                     await printer.PrintLineDivider();
-                                    await printer.PrintCustom(valor.ToCash(), Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Width, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
+                                    await printer.PrintCustom(valor.ToCash(), Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Large, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                                     await printer.PrintLineDivider();
                                     await printer.PrintNewLine();
                                     await printer.PrintNewLine();

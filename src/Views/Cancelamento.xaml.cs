@@ -125,7 +125,7 @@ namespace CaldaRio.App.Views
 
 						await printer.PrintLineDivider();
 
-						await printer.PrintCustom(cardapio.Rodape3, PrintFontSize.Small, PrintAlignment.Center);
+						await printer.PrintCustom(cardapio.Rodape3, PrintFontSize.Tiny, PrintAlignment.Center);
 
 						// Informações
 						await printer.PrintLineDivider();

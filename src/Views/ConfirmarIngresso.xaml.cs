@@ -201,21 +201,21 @@ namespace CaldaRio.App.Views
                         await printer2.PrintImage(logo);
                     }
 
-                    await printer2.PrintCustom($" {evento.Nome?.RemoveAccentuation()} ", PrintFontSize.F48, PrintAlignment.Center);
-                    await printer2.PrintCustom($"  {evento.Local?.RemoveAccentuation()}  ", PrintFontSize.F24, PrintAlignment.Center);
+                    await printer2.PrintCustom($" {evento.Nome?.RemoveAccentuation()} ", PrintFontSize.Large, PrintAlignment.Center);
+                    await printer2.PrintCustom($"  {evento.Local?.RemoveAccentuation()}  ", PrintFontSize.Normal, PrintAlignment.Center);
 
-                    await printer2.PrintCustom((ingresso.Data ?? evento.Data).ToString("dd/MM/yyyy - HH:mm"), PrintFontSize.F24, PrintAlignment.Center);
-                    await printer2.PrintCustom($"  {item.Numero}  ", PrintFontSize.F24, PrintAlignment.Center);
+                    await printer2.PrintCustom((ingresso.Data ?? evento.Data).ToString("dd/MM/yyyy - HH:mm"), PrintFontSize.Normal, PrintAlignment.Center);
+                    await printer2.PrintCustom($"  {item.Numero}  ", PrintFontSize.Normal, PrintAlignment.Center);
 
                     await printer2.PrintNewLine();
 
-                    await printer2.PrintCustom($" {ingresso.Setor?.RemoveAccentuation()} ", PrintFontSize.F48, PrintAlignment.Center);
-                    await printer2.PrintCustom($"  {ingresso.Observacao?.RemoveAccentuation()}  ", PrintFontSize.F24, PrintAlignment.Center);
-                    await printer2.PrintCustom(IsCortesia ? "CORTESIA" : ingresso.Preco.ToCash(), PrintFontSize.F48, PrintAlignment.Center);
+                    await printer2.PrintCustom($" {ingresso.Setor?.RemoveAccentuation()} ", PrintFontSize.Large, PrintAlignment.Center);
+                    await printer2.PrintCustom($"  {ingresso.Observacao?.RemoveAccentuation()}  ", PrintFontSize.Normal, PrintAlignment.Center);
+                    await printer2.PrintCustom(IsCortesia ? "CORTESIA" : ingresso.Preco.ToCash(), PrintFontSize.Large, PrintAlignment.Center);
 
                     if (IsCortesia)
                     {
-                        await printer2.PrintCustom("GERENTE: " + gerente.Nome.ToUpper(), PrintFontSize.F24, PrintAlignment.Center);
+                        await printer2.PrintCustom("GERENTE: " + gerente.Nome.ToUpper(), PrintFontSize.Normal, PrintAlignment.Center);
                     }
 
                     if (ingresso.ImprimirQrCode)
@@ -225,20 +225,20 @@ namespace CaldaRio.App.Views
 
                     if (!String.IsNullOrEmpty(evento.Rodape1?.Trim()))
                     {
-                        await printer2.PrintCustom($"  {evento.Rodape1?.RemoveAccentuation()}  ", PrintFontSize.F24, PrintAlignment.Left);
+                        await printer2.PrintCustom($"  {evento.Rodape1?.RemoveAccentuation()}  ", PrintFontSize.Normal, PrintAlignment.Left);
                     }
                     if (!String.IsNullOrEmpty(evento.Rodape2?.Trim()))
                     {
-                        await printer2.PrintCustom($"  {evento.Rodape2?.RemoveAccentuation()}  ", PrintFontSize.F24, PrintAlignment.Left);
+                        await printer2.PrintCustom($"  {evento.Rodape2?.RemoveAccentuation()}  ", PrintFontSize.Normal, PrintAlignment.Left);
                     }
                     if (!String.IsNullOrEmpty(evento.Rodape3?.Trim()))
                     {
-                        await printer2.PrintCustom($"  {evento.Rodape3?.RemoveAccentuation()}  ", PrintFontSize.F24, PrintAlignment.Left);
+                        await printer2.PrintCustom($"  {evento.Rodape3?.RemoveAccentuation()}  ", PrintFontSize.Normal, PrintAlignment.Left);
                     }
 
-                    await printer2.PrintCustom($"  TERMINAL: {Settings.Operador.DispositivoId.ToUpper()}  ", PrintFontSize.F24, PrintAlignment.Left);
-                    await printer2.PrintCustom($"  PROMOTER: {Settings.Operador.Nome.ToUpper()}  ", PrintFontSize.F24, PrintAlignment.Left);
-                    await printer2.PrintCustom($"  {item.DataVenda.ToString("dd/MM/yyyy - HH:mm:ss")}  ", PrintFontSize.F24, PrintAlignment.Left);
+                    await printer2.PrintCustom($"  TERMINAL: {Settings.Operador.DispositivoId.ToUpper()}  ", PrintFontSize.Normal, PrintAlignment.Left);
+                    await printer2.PrintCustom($"  PROMOTER: {Settings.Operador.Nome.ToUpper()}  ", PrintFontSize.Normal, PrintAlignment.Left);
+                    await printer2.PrintCustom($"  {item.DataVenda.ToString("dd/MM/yyyy - HH:mm:ss")}  ", PrintFontSize.Normal, PrintAlignment.Left);
 
                     await printer2.PrintNewLine();
                     await printer2.PrintTextNewLine("CORTE AQUI", PrintAlignment.Center);

@@ -90,8 +90,8 @@ namespace CaldaRio.App.Views
 
                             await printer.PrintImage(bytesLogo);
                             await printer.PrintLineDivider();
-                            await printer.PrintCustom("RELATORIO GERAL", PrintFontSize.FontSize_48pt, PrintAlignment.Center);
-                            await printer.PrintCustom(cardapio.Rodape3, PrintFontSize.FontSize_08pt, PrintAlignment.Center);
+                            await printer.PrintCustom("RELATORIO GERAL", PrintFontSize.Large, PrintAlignment.Center);
+                            await printer.PrintCustom(cardapio.Rodape3, PrintFontSize.Tiny, PrintAlignment.Center);
                             await printer.PrintLineDivider();
                             await printer.PrintTextNewLine($"GERENTE: {gerente.Nome}", PrintAlignment.Left);
                             await printer.PrintTextNewLine($"OPERADOR: {Settings.Operador.Nome}", PrintAlignment.Left);
@@ -124,7 +124,7 @@ namespace CaldaRio.App.Views
                             await printer.PrintLineDivider();
                             // The sales total is printed in large type with no decimals, unlike
                             // the two-decimal payment lines above.
-                            await printer.PrintCustom(relatorioFichaResponse.Vendas.ToCash(0), PrintFontSize.FontSize_48pt, PrintAlignment.Center);
+                            await printer.PrintCustom(relatorioFichaResponse.Vendas.ToCash(0), PrintFontSize.Large, PrintAlignment.Center);
                             await printer.PrintLineDivider();
                             await printer.PrintTextNewLine("CORTESIA", PrintAlignment.Center);
                             await printer.PrintLineDivider();
@@ -174,8 +174,8 @@ namespace CaldaRio.App.Views
                             await printer.PrintLineDivider();
                             await printer.PrintLeftRightAlign("QUANTIDADE", $"{relatorioFichaResponse.QntCortesiaCancelada}");
                             await printer.PrintLineDivider();
-                            await printer.PrintCustom($"DE: {inicio:dd/MM/yyyy - HH:mm:ss}", PrintFontSize.FontSize_regular, PrintAlignment.Center);
-                            await printer.PrintCustom($"ATE: {termino:dd/MM/yyyy - HH:mm:ss}", PrintFontSize.FontSize_regular, PrintAlignment.Center);
+                            await printer.PrintCustom($"DE: {inicio:dd/MM/yyyy - HH:mm:ss}", PrintFontSize.Normal, PrintAlignment.Center);
+                            await printer.PrintCustom($"ATE: {termino:dd/MM/yyyy - HH:mm:ss}", PrintFontSize.Normal, PrintAlignment.Center);
                             // The blank lines around "CORTE AQUI" feed paper so the tear point
                             // clears the print head before cutting.
                             await printer.PrintNewLine();

@@ -96,16 +96,16 @@ namespace CaldaRio.App.Views
 					await printer.PrintImage(image);
 					await printer.PrintNewLine();
 
-					await printer.PrintCustom(" " + evento.Nome?.RemoveAccentuation() + " ", PrintFontSize.X3, PrintAlignment.Center);
-					await printer.PrintCustom("  " + evento.Local?.RemoveAccentuation() + "  ", PrintFontSize.X1, PrintAlignment.Center);
-					await printer.PrintCustom(evento.Data.ToString("dd/MM/yyyy - HH:mm"), PrintFontSize.X1, PrintAlignment.Center);
+					await printer.PrintCustom(" " + evento.Nome?.RemoveAccentuation() + " ", PrintFontSize.Large, PrintAlignment.Center);
+					await printer.PrintCustom("  " + evento.Local?.RemoveAccentuation() + "  ", PrintFontSize.Normal, PrintAlignment.Center);
+					await printer.PrintCustom(evento.Data.ToString("dd/MM/yyyy - HH:mm"), PrintFontSize.Normal, PrintAlignment.Center);
 
 					await printer.PrintLineDivider();
 
-					await printer.PrintCustom("RELATORIO", PrintFontSize.X3, PrintAlignment.Center);
+					await printer.PrintCustom("RELATORIO", PrintFontSize.Large, PrintAlignment.Center);
 					await printer.PrintNewLine();
 
-					await printer.PrintCustom("  TERMINAL: " + Settings.Operador.DispositivoId.ToUpper() + "  ", PrintFontSize.X1, PrintAlignment.Left);
+					await printer.PrintCustom("  TERMINAL: " + Settings.Operador.DispositivoId.ToUpper() + "  ", PrintFontSize.Normal, PrintAlignment.Left);
 					await printer.PrintTextNewLine("  PROMOTER: " + Settings.Operador.Nome.ToUpper() + "  ", PrintAlignment.Left);
 					await printer.PrintTextNewLine("  " + DateTime.Now.ToString("dd/MM/yyyy - HH:mm:ss") + "  ", PrintAlignment.Left);
 
@@ -136,7 +136,7 @@ namespace CaldaRio.App.Views
 
 					// Rows show totals with two decimals, while this headline total uses zero
 					// decimals.
-					await printer.PrintCustom(viewModel.Where(x => x.FormaPagamento != FormaPagamento.Cortesia).Sum(x => x.Total).ToCash(0), PrintFontSize.X3, PrintAlignment.Center);
+					await printer.PrintCustom(viewModel.Where(x => x.FormaPagamento != FormaPagamento.Cortesia).Sum(x => x.Total).ToCash(0), PrintFontSize.Large, PrintAlignment.Center);
 
 					await printer.PrintLineDivider();
 
@@ -162,8 +162,8 @@ namespace CaldaRio.App.Views
 					await printer.PrintLineDivider();
 
 					// These lines print the picked values, the same ones sent in the request.
-					await printer.PrintCustom("DE: " + inicio.ToString("dd/MM/yyyy - HH:mm:ss"), PrintFontSize.X1, PrintAlignment.Center);
-					await printer.PrintCustom("ATE: " + termino.ToString("dd/MM/yyyy - HH:mm:ss"), PrintFontSize.X1, PrintAlignment.Center);
+					await printer.PrintCustom("DE: " + inicio.ToString("dd/MM/yyyy - HH:mm:ss"), PrintFontSize.Normal, PrintAlignment.Center);
+					await printer.PrintCustom("ATE: " + termino.ToString("dd/MM/yyyy - HH:mm:ss"), PrintFontSize.Normal, PrintAlignment.Center);
 
 					// Blank lines around the cut mark feed the paper past the end of the report.
 					await printer.PrintNewLine();

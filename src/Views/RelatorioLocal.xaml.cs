@@ -256,8 +256,8 @@ namespace CaldaRio.App.Views
 
                             await printer.PrintImage(bytes);
                             await printer.PrintLineDivider();
-                            await printer.PrintCustom("RESUMO DE CAIXA", PrintFontSize.x48, PrintAlignment.Center);
-                            await printer.PrintCustom(cardapio.Rodape3, PrintFontSize.x8, PrintAlignment.Center);
+                            await printer.PrintCustom("RESUMO DE CAIXA", PrintFontSize.Large, PrintAlignment.Center);
+                            await printer.PrintCustom(cardapio.Rodape3, PrintFontSize.Tiny, PrintAlignment.Center);
                             await printer.PrintLineDivider();
                             await printer.PrintTextNewLine("GERENTE: " + gerente.Nome, PrintAlignment.Left);
                             await printer.PrintTextNewLine("OPERADOR: " + CaldaRio.App.Helpers.Settings.Operador.Nome, PrintAlignment.Left);
@@ -300,7 +300,7 @@ namespace CaldaRio.App.Views
 
                             // The sales total is repeated in large font. It is the only amount
                             // formatted with ToCash(0), while the others use ToCash(2).
-                            await printer.PrintCustom(itens_venda.Sum(x => x.PrecoTotal).ToCash(0), PrintFontSize.x48, PrintAlignment.Center);
+                            await printer.PrintCustom(itens_venda.Sum(x => x.PrecoTotal).ToCash(0), PrintFontSize.Large, PrintAlignment.Center);
                             await printer.PrintLineDivider();
                             await printer.PrintLeftRightAlign("SUPRIMENTO (+)", Settings.Suprimento.ToCash(2));
                             await printer.PrintLeftRightAlign("SANGRIA (-)", Settings.Sangria.ToCash(2));
@@ -310,7 +310,7 @@ namespace CaldaRio.App.Views
                             // e.g. 150.00 + 50.00 - 30.00 = 170.00. Courtesies and cancelled items
                             // are left out because itens_venda holds only active, non-courtesy
                             // items.
-                            await printer.PrintCustom((itens_venda.Sum(x => x.PrecoTotal) + Settings.Suprimento - Settings.Sangria).ToCash(2), PrintFontSize.x48, PrintAlignment.Center);
+                            await printer.PrintCustom((itens_venda.Sum(x => x.PrecoTotal) + Settings.Suprimento - Settings.Sangria).ToCash(2), PrintFontSize.Large, PrintAlignment.Center);
 
                             await printer.PrintLineDivider();
 

@@ -8,33 +8,17 @@ using System.Threading.Tasks;
 
 namespace Jarvis.Connections.Bluetooth.Thermal.Printer.Utils
 {
-    /// <summary>The names from Large on are the large sizes.</summary>
     public enum PrintFontSize
     {
         Normal,
         Tiny,
-        Small,
-        Bold,
-        FontSize_regular,
-        FontSize_08pt,
-        X1,
-        x8,
-        F24,
-        Large,
-        Width,
-        Height,
-        DoubleHeight_DoubleWidth,
-        FontSize_48pt,
-        X3,
-        x48,
-        F48
+        Large
     }
 
     public enum PrintAlignment
     {
         Left,
-        Center,
-        Centre
+        Center
     }
 
     /// <summary>Paper of 32 (MM58) or 48 (MM80) characters a line.</summary>
@@ -49,7 +33,7 @@ namespace Jarvis.Connections.Bluetooth.Thermal.Printer
 {
     /// <summary>
     /// Every call throws InvalidOperationException when the device is null or not connected. Text longer than a
-    /// line is cut into lines of the paper's width; centred lines are padded on the left; a large size wraps the
+    /// line is cut into lines of the paper's width; centred lines are padded on the left; Large wraps the
     /// text in "**"; null text prints an empty line.
     /// </summary>
     public class Printer
@@ -66,7 +50,7 @@ namespace Jarvis.Connections.Bluetooth.Thermal.Printer
         static int Width => Type == PrinterType.MM80 ? 48 : 32;
 
         public Task PrintCustom(string text, PrintFontSize size = PrintFontSize.Normal, PrintAlignment alignment = PrintAlignment.Center) =>
-            Send(Lines(size >= PrintFontSize.Large ? $"**{text}**" : text, alignment));
+            Send(Lines(size == PrintFontSize.Large ? $"**{text}**" : text, alignment));
 
         /// <summary>No line end: the next call continues the same line.</summary>
         public Task PrintText(string text, PrintAlignment alignment = PrintAlignment.Left) => Send(Align(text ?? "", alignment));
