@@ -147,7 +147,7 @@ namespace CaldaRio.App.Views
             // leaves it alone.
             if (!Popup.IsOpen)
             {
-                var result = await Popup.Entry(this, "ADICIONAR VALOR", Color.FromHex("#2196F3"), Color.White, "valor (R$)", "Este campo é obrigatório", Jarvis.Components.Xamarin.Forms.Utils.EntryKeyboardType.Numerical, false);
+                var result = await Popup.Entry(this, "ADICIONAR VALOR", Color.FromHex("#2196F3"), Color.White, "valor (R$)", "Este campo é obrigatório", Jarvis.Components.Xamarin.Forms.Utils.EntryKeyboardType.Numeric, false);
                 Popup.IsOpen = false;
                 if (result.Result)
                 {
@@ -180,7 +180,7 @@ namespace CaldaRio.App.Views
             // it cleared.
             if (!Popup.IsOpen)
             {
-                var result = await Popup.Entry(this, "RETIRAR VALOR", Color.FromHex("#2196F3"), Color.White, "valor (R$)", "Este campo é obrigatório", Jarvis.Components.Xamarin.Forms.Utils.EntryKeyboardType.Numerical, false);
+                var result = await Popup.Entry(this, "RETIRAR VALOR", Color.FromHex("#2196F3"), Color.White, "valor (R$)", "Este campo é obrigatório", Jarvis.Components.Xamarin.Forms.Utils.EntryKeyboardType.Numeric, false);
                 Popup.IsOpen = false;
                 if (result.Result)
                 {

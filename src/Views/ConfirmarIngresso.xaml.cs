@@ -109,7 +109,7 @@ namespace CaldaRio.App.Views
                     return;
                 }
 
-                var senha = await Popup.Entry(this, "GERENTE", Color.FromHex("#2196F3"), Color.White, "senha", "Este campo é obrigatório", Jarvis.Components.Xamarin.Forms.Utils.EntryKeyboardType.Number, true);
+                var senha = await Popup.Entry(this, "GERENTE", Color.FromHex("#2196F3"), Color.White, "senha", "Este campo é obrigatório", Jarvis.Components.Xamarin.Forms.Utils.EntryKeyboardType.Numeric, true);
 
                 if (!senha.Result)
                 {

@@ -53,7 +53,7 @@ namespace CaldaRio.App.Views
 
 				// Only passwords with Tipo 3 are accepted here. The first row whose Senha equals
 				// the typed value is used, and its Nome is printed as GERENTE.
-				var _senha = App.db.All<SenhaAdmin>(x => x.Tipo == 3).FirstOrDefault(x => x.Senha == popupResponse.Value);
+				var _senha = App.db.All<SenhaAdmin>(x => x.Tipo == 3).FirstOrDefault(x => x.Senha == popupResponse.Text);
 
 				if (_senha is null)
 				{

@@ -10,7 +10,6 @@ namespace Jarvis.Components.Xamarin.Forms.Popups
         /// <summary>False when the prompt was cancelled.</summary>
         public bool Result { get; set; }
         public string Text { get; set; }
-        public string Value => Text;
     }
 
     public static class Popup

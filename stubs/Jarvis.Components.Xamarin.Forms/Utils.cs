@@ -16,13 +16,10 @@ namespace Jarvis.Components.Xamarin.Forms.Utils
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => !(value is bool b && b);
     }
 
-    /// <summary>Every name but Default gives the numeric keyboard.</summary>
     public enum EntryKeyboardType
     {
         Default,
-        Numeric,
-        Numerical,
-        Number
+        Numeric
     }
 
     static class EntryKeyboardTypeExtensions
