@@ -1,8 +1,6 @@
 namespace CaldaRio.Utils
 {
-    /// <summary>
-    /// Stored and sent as its number: RelatorioLocal and Sangria read 0 to 3.
-    /// </summary>
+    /// <summary>Stored and sent as its number.</summary>
     public enum FormaPagamento
     {
         Dinheiro = 0,

@@ -2,6 +2,7 @@ using Acr.UserDialogs;
 using Jarvis.Components.Xamarin.Forms.Popups;
 using Jarvis.Utils;
 using CaldaRio.App.Models;
+using CaldaRio.Utils;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -167,8 +168,8 @@ namespace CaldaRio.App.Views
         }
         async void ButtonSangria_Clicked(object sender, EventArgs e)
         {
-            // Sales with payment form 3 are left out of the cash available for withdrawal.
-            var vendas = await App.db.AllAsync<Venda>(x => x.FormaPagamento != 3);
+            // Courtesy sales are left out of the cash available for withdrawal.
+            var vendas = await App.db.AllAsync<Venda>(x => x.FormaPagamento != (int)FormaPagamento.Cortesia);
             // With no counted sales and nothing added there is nothing to withdraw, so the entry
             // popup is never shown.
             if (!vendas.Any() && Helpers.Settings.Suprimento == 0)

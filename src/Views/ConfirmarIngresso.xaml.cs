@@ -117,7 +117,7 @@ namespace CaldaRio.App.Views
                     return;
                 }
 
-                gerente = App.db.All<Models.SenhaAdmin>(x => x.Tipo == 3).FirstOrDefault(x => x.Senha == senha.Text);
+                gerente = App.db.All<Models.SenhaAdmin>(x => x.Tipo == (int)Utils.TipoSenhaAdmin.CORTESIA).FirstOrDefault(x => x.Senha == senha.Text);
 
                 if (gerente == null)
                 {

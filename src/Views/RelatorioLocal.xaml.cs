@@ -5,6 +5,7 @@ using Jarvis.Connections.Bluetooth.Thermal.Printer.Utils;
 using Jarvis.Utils;
 using CaldaRio.App.Helpers;
 using CaldaRio.App.Models;
+using CaldaRio.Utils;
 using System;
 using System.Linq;
 using Xamarin.Forms;
@@ -52,7 +53,7 @@ namespace CaldaRio.App.Views
             var vendas = produtos
                             .Where(x => x.Status)
                             .GroupBy(x => new { x.Nome, x.Descricao, FormaPagamento = x.Venda.FormaPagamento })
-                            .Select(x => new { Nome = x.Count().ToString("0000") + " " + x.Key.Nome + " " + x.Key.Descricao + (x.Key.FormaPagamento == 3 ? " (cortesia)" : ""), Quantidade = x.Count(), PrecoTotal = x.Sum(y => y.Preco) })
+                            .Select(x => new { Nome = x.Count().ToString("0000") + " " + x.Key.Nome + " " + x.Key.Descricao + (x.Key.FormaPagamento == (int)FormaPagamento.Cortesia ? " (cortesia)" : ""), Quantidade = x.Count(), PrecoTotal = x.Sum(y => y.Preco) })
                             .ToList();
 
             // Sales for the totals and for the printed VENDA section ignore payment type and
@@ -60,7 +61,7 @@ namespace CaldaRio.App.Views
             // cancelled one.
             var venda_produtos = produtos
                                     .Where(x => x.Status)
-                                    .Where(x => x.Venda.FormaPagamento != 3)
+                                    .Where(x => x.Venda.FormaPagamento != (int)FormaPagamento.Cortesia)
                                     .GroupBy(x => new { x.Nome, x.Descricao })
                                     .Select(x => new { Nome = x.Count().ToString("0000") + " " + x.Key.Nome, Descricao = x.Key.Descricao, Quantidade = x.Count(), PrecoTotal = x.Sum(y => y.Preco) })
                                     .ToList();
@@ -70,42 +71,42 @@ namespace CaldaRio.App.Views
             // but in none of these three lines.
             var dinheiro = produtos
                             .Where(x => x.Status)
-                            .Where(x => x.Venda.FormaPagamento == 0)
+                            .Where(x => x.Venda.FormaPagamento == (int)FormaPagamento.Dinheiro)
                             .GroupBy(x => x.Nome)
                             .Select(x => new { Nome = x.Count().ToString("0000") + " " + x.Key, Quantidade = x.Count(), PrecoTotal = x.Sum(y => y.Preco) })
                             .ToList();
 
             var debito = produtos
                             .Where(x => x.Status)
-                            .Where(x => x.Venda.FormaPagamento == 1)
+                            .Where(x => x.Venda.FormaPagamento == (int)FormaPagamento.Debito)
                             .GroupBy(x => x.Nome)
                             .Select(x => new { Nome = x.Count().ToString("0000") + " " + x.Key, Quantidade = x.Count(), PrecoTotal = x.Sum(y => y.Preco) })
                             .ToList();
 
             var credito = produtos
                             .Where(x => x.Status)
-                            .Where(x => x.Venda.FormaPagamento == 2)
+                            .Where(x => x.Venda.FormaPagamento == (int)FormaPagamento.Credito)
                             .GroupBy(x => x.Nome)
                             .Select(x => new { Nome = x.Count().ToString("0000") + " " + x.Key, Quantidade = x.Count(), PrecoTotal = x.Sum(y => y.Preco) })
                             .ToList();
 
             var cortesia = produtos
                             .Where(x => x.Status)
-                            .Where(x => x.Venda.FormaPagamento == 3)
+                            .Where(x => x.Venda.FormaPagamento == (int)FormaPagamento.Cortesia)
                             .GroupBy(x => new { x.Nome, x.Descricao })
                             .Select(x => new { Nome = x.Count().ToString("0000") + " " + x.Key.Nome, Descricao = x.Key.Descricao, Quantidade = x.Count(), PrecoTotal = x.Sum(y => y.Preco) })
                             .ToList();
 
             var cancelado = produtos
                             .Where(x => !x.Status)
-                            .Where(x => x.Venda.FormaPagamento != 3)
+                            .Where(x => x.Venda.FormaPagamento != (int)FormaPagamento.Cortesia)
                             .GroupBy(x => new { x.Nome, x.Descricao })
                             .Select(x => new { Nome = x.Count().ToString("0000") + " " + x.Key.Nome, Descricao = x.Key.Descricao, Quantidade = x.Count(), PrecoTotal = x.Sum(y => y.Preco) })
                             .ToList();
 
             var cortesia_cancelado = produtos
                             .Where(x => !x.Status)
-                            .Where(x => x.Venda.FormaPagamento == 3)
+                            .Where(x => x.Venda.FormaPagamento == (int)FormaPagamento.Cortesia)
                             .GroupBy(x => new { x.Nome, x.Descricao })
                             .Select(x => new { Nome = x.Count().ToString("0000") + " " + x.Key.Nome, Descricao = x.Key.Descricao, Quantidade = x.Count(), PrecoTotal = x.Sum(y => y.Preco) })
                             .ToList();
