@@ -41,7 +41,7 @@ namespace CaldaRio.App.Views
                 var cortesia = new List<CaldaRio.App.Models.Relatorio.Item>();
                 var cortesiaCancelada = new List<CaldaRio.App.Models.Relatorio.Item>();
 
-                var logo = await App.db.FirstOrDefaultAsync<Cardapio>();
+                var cardapio = await App.db.FirstOrDefaultAsync<Cardapio>();
 
                 var vendaProdutos = await App.db.AllAsync<VendaProduto>();
 
@@ -101,7 +101,7 @@ namespace CaldaRio.App.Views
 
                 // Courtesy sales go to the "cortesia" list, not "ticket", so they never count
                 // toward VENDA or PRESTAR CONTA.
-                var vendaTicket = vendaProdutos
+                var vendaCortesia = vendaProdutos
                     .Where(x => x.Status)
                     .Where(x => x.Venda.FormaPagamento == (int)FormaPagamento.Cortesia)
                     .GroupBy(x => new { x.Nome, x.Descricao })
@@ -129,7 +129,7 @@ namespace CaldaRio.App.Views
                     })
                     .ToList();
 
-                var vendasCanceladasTicket = vendaProdutos
+                var vendaCortesiaCancelada = vendaProdutos
                     .Where(x => !x.Status)
                     .Where(x => x.Venda.FormaPagamento == (int)FormaPagamento.Cortesia)
                     .GroupBy(x => new { x.Nome, x.Descricao })
@@ -185,7 +185,7 @@ namespace CaldaRio.App.Views
                     });
                 }
 
-                foreach (var item in vendaTicket)
+                foreach (var item in vendaCortesia)
                 {
                     cortesia.Add(new CaldaRio.App.Models.Relatorio.Item
                     {
@@ -207,7 +207,7 @@ namespace CaldaRio.App.Views
                     });
                 }
 
-                foreach (var item in vendasCanceladasTicket)
+                foreach (var item in vendaCortesiaCancelada)
                 {
                     cortesiaCancelada.Add(new CaldaRio.App.Models.Relatorio.Item
                     {
@@ -218,9 +218,9 @@ namespace CaldaRio.App.Views
                     });
                 }
 
-                // The return value is not used. The check below reads App.device directly, so a
-                // connection made inside ConectarImpressora also counts.
-                var temImpressora = await App.ConectarImpressora(this);
+                // The check below reads App.device directly, so a connection made inside
+                // ConectarImpressora also counts.
+                await App.ConectarImpressora(this);
                 if (App.device != null && App.device.IsConnected)
                 {
                     // The loading overlay must be hidden on every path. The catch does this
@@ -233,15 +233,15 @@ namespace CaldaRio.App.Views
                         var printer = new Jarvis.Connections.Bluetooth.Thermal.Printer.Printer(App.device);
 
                         // If no image can be read, this relies on PrintImage accepting whatever
-                        // TryReadImage leaves in imagem. A null logo (no Cardapio row) makes
-                        // logo.UrlImagem throw, which ends up in the error branch.
-                        FileService.TryReadImage(logo.UrlImagem, out byte[] imagem);
+                        // TryReadImage leaves in imagem. A null cardapio (no Cardapio row) makes
+                        // cardapio.UrlImagem throw, which ends up in the error branch.
+                        FileService.TryReadImage(cardapio.UrlImagem, out byte[] imagem);
                         await printer.PrintImage(imagem);
 
                         await printer.PrintLineDivider();
                         await printer.PrintCustom("FECHAMENTO CAIXA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Large, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                         await printer.PrintCustom("1a VIA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Tiny, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
-                        await printer.PrintCustom(logo.Rodape3, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Tiny, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
+                        await printer.PrintCustom(cardapio.Rodape3, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Tiny, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                         await printer.PrintLineDivider();
 
                         // gerente is a member of this page set outside this method. If it is null,
@@ -379,7 +379,7 @@ namespace CaldaRio.App.Views
                             await printer.PrintLineDivider();
                             await printer.PrintCustom("FECHAMENTO CAIXA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Large, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                             await printer.PrintCustom("2a VIA", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Tiny, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
-                            await printer.PrintCustom(logo.Rodape3, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Tiny, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
+                            await printer.PrintCustom(cardapio.Rodape3, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintFontSize.Tiny, Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Center);
                             await printer.PrintLineDivider();
 
                             await printer.PrintTextNewLine($"GERENTE: {gerente.Nome}", Jarvis.Connections.Bluetooth.Thermal.Printer.Utils.PrintAlignment.Left);
@@ -503,7 +503,7 @@ namespace CaldaRio.App.Views
                     catch
                     {
                         // Every exception is treated as a printer fault, including data errors
-                        // such as a null manager or logo, and reported with the same message.
+                        // such as a null manager or cardapio, and reported with the same message.
                         erro = true;
                     }
 
@@ -522,7 +522,7 @@ namespace CaldaRio.App.Views
                     cancelado = null;
                     cortesia = null;
                     cortesiaCancelada = null;
-                    logo = null;
+                    cardapio = null;
                     vendaProdutos = null;
                 }
                 else

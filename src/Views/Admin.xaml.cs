@@ -73,7 +73,7 @@ namespace CaldaRio.App.Views
                     UserDialogs.Instance.ShowLoading("Enviando... 0%");
                     // The total used for the percentage is fixed before any sale is sent, so
                     // progress reaches 100% only if no break happens.
-                    var aux = vendas.Count();
+                    var total = vendas.Count();
                     var sucesso = true;
                     int i = 0;
                     double porc = 0;
@@ -83,7 +83,7 @@ namespace CaldaRio.App.Views
                         i++;
                         // Progress is rounded to one decimal place. Example: the 1st of 3 sales
                         // gives 1 / 3 * 100 = 33.3%.
-                        porc = Math.Round((float)i / (float)aux * 100, 1);
+                        porc = Math.Round((float)i / total * 100, 1);
                         UserDialogs.Instance.ShowLoading($"Enviando... {porc}%");
                         if (response != null)
                         {

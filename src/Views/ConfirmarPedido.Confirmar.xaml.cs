@@ -67,7 +67,7 @@ namespace CaldaRio.App.Views
                     }
                 }
 
-                bool imp = false;
+                bool erro = false;
 
                 // This blank line is a connection probe. Any exception from it means the current
                 // Bluetooth link cannot be used.
@@ -77,12 +77,12 @@ namespace CaldaRio.App.Views
                 }
                 catch
                 {
-                    imp = true;
+                    erro = true;
                 }
 
                 // A link that failed the probe is dropped before reconnecting, so
                 // ConectarImpressora starts from a disconnected device.
-                if (imp && App.device != null)
+                if (erro && App.device != null)
                     await App.device.Disconnect();
 
                 await App.ConectarImpressora(this);
@@ -112,7 +112,7 @@ namespace CaldaRio.App.Views
                     // this is a free order.
                     newVenda = new Venda()
                     {
-                        DataVenda = DateTime.Now.ToLocalTime(),
+                        DataVenda = DateTime.Now,
                         Quantidade = this.Pedidos.Sum(x => x.Quantidade),
                         PrecoTotal = this.PrecoTotal,
                         FormaPagamento = (int)Enum.Parse(typeof(FormaPagamento), this.pickerPagamento.SelectedItem.ToString()),
@@ -165,7 +165,7 @@ namespace CaldaRio.App.Views
                     var qtdTotal = this.Pedidos.Sum(x => x.Quantidade);
                     var contadorPedido = 1;
 
-                    // PERSONALIZADA chooses between four layouts using AtivarModoAmbulante and
+                    // País chooses between four layouts using AtivarModoAmbulante and
                     // AtivarSenhaProducao. Any other TipoFicha prints a single itemised receipt.
                     if (CaldaRio.App.Helpers.Settings.TipoFicha == Utils.TipoFicha.País)
                     {

@@ -35,7 +35,7 @@ namespace CaldaRio.App.Views
         {
             if (sender is Picker picker && picker.SelectedItem is FormaPagamento forma)
             {
-                layout.IsVisible = forma == FormaPagamento.Dinheiro ? true : false;
+                layout.IsVisible = forma == FormaPagamento.Dinheiro;
                 // Deferred payment only changes the label; PrecoTotal, the change and the customer
                 // receipt still use the full total.
                 labelTotal.Text = forma == FormaPagamento.Postergado ? "R$ 0,00" : PrecoTotal.ToCash();               

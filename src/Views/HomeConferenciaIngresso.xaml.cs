@@ -69,7 +69,7 @@ namespace CaldaRio.App.Views
                     // reported to the operator as an invalid QR code.
                     try
                     {
-                        await this.Sincronizar(result.Text);
+                        await this.Validar(result.Text);
                     }
                     catch (Exception)
                     {
@@ -100,7 +100,7 @@ namespace CaldaRio.App.Views
         /// Sends the scanned code with the logged-in operator and device to the server and shows
         /// the ticket status. Requires Settings.Operador to be set.
         /// </summary>
-        private async Task Sincronizar(string codigo)
+        private async Task Validar(string codigo)
         {
             ValidarIngressoRequest model = new ValidarIngressoRequest()
             {
@@ -134,9 +134,9 @@ namespace CaldaRio.App.Views
                 return;
             }
 
-            var temp = response.Deserialize<ValidarIngressoResponse>();
+            var validacao = response.Deserialize<ValidarIngressoResponse>();
 
-            switch (temp.Status)
+            switch (validacao.Status)
             {
                 case StatusIngresso.VALIDO:
                     labelStatus.Text = "VÁLIDO";
@@ -144,8 +144,8 @@ namespace CaldaRio.App.Views
 
                     image.Source = "ingresso_valido";
 
-                    labelNumero.Text = temp.Numero;
-                    labelSetor.Text = temp.Setor;
+                    labelNumero.Text = validacao.Numero;
+                    labelSetor.Text = validacao.Setor;
 
                     break;
 

@@ -34,10 +34,10 @@ namespace CaldaRio.App.Views
 				await Task.Delay(1000);
 				
 				var responseSenhas = await HttpAdapter.GetAsync<JsonResponse>
-					(Settings.Servidor, $"{"buscar/senhas/"}?id={Settings.Operador.Id}");
+					(Settings.Servidor, $"buscar/senhas/?id={Settings.Operador.Id}");
 
 				var responseImpressoras = await HttpAdapter.GetAsync<JsonResponse>
-					(Settings.Servidor, $"{"buscar/impressoras/"}?id={Settings.Operador.Id}");
+					(Settings.Servidor, $"buscar/impressoras/?id={Settings.Operador.Id}");
 
 				UserDialogs.Instance.HideLoading();
 				
@@ -58,10 +58,10 @@ namespace CaldaRio.App.Views
 					{
 						UserDialogs.Instance.ShowLoading("Gravando dados...");
 
-						var resultDB = responseSenhas.Deserialize<List<SenhaAdmin>>();
+						var senhas = responseSenhas.Deserialize<List<SenhaAdmin>>();
 						var impressoras = responseImpressoras.Deserialize<List<Impressora>>();
 
-						await App.db.AddRangeAsync(resultDB);
+						await App.db.AddRangeAsync(senhas);
 						await App.db.AddRangeAsync(impressoras);
 
 						// Set only after both lists are stored, so an error or failed request
@@ -102,10 +102,10 @@ namespace CaldaRio.App.Views
 			UserDialogs.Instance.ShowLoading("Conectando...");
 			
 			var responseSenhas = await HttpAdapter.GetAsync<JsonResponse>
-					(Settings.Servidor, $"{"buscar/senhas/"}?id={Settings.Operador.Id}");
+					(Settings.Servidor, $"buscar/senhas/?id={Settings.Operador.Id}");
 
 			var responseImpressoras = await HttpAdapter.GetAsync<JsonResponse>
-				(Settings.Servidor, $"{"buscar/impressoras/"}?id={Settings.Operador.Id}");
+				(Settings.Servidor, $"buscar/impressoras/?id={Settings.Operador.Id}");
 
 			UserDialogs.Instance.HideLoading();
 
@@ -121,7 +121,7 @@ namespace CaldaRio.App.Views
 				}
 				else
 				{
-					var resultDB = responseSenhas.Deserialize<List<SenhaAdmin>>();
+					var senhas = responseSenhas.Deserialize<List<SenhaAdmin>>();
 					var impressoras = responseImpressoras.Deserialize<List<Impressora>>();
 
 					UserDialogs.Instance.ShowLoading("Gravando dados...");
@@ -133,7 +133,7 @@ namespace CaldaRio.App.Views
 					await App.db.RemoveAllAsync<SenhaAdmin>();
 					await App.db.RemoveAllAsync<Impressora>();
 
-					await App.db.AddRangeAsync(resultDB);
+					await App.db.AddRangeAsync(senhas);
 					await App.db.AddRangeAsync(impressoras);
 
 					UserDialogs.Instance.HideLoading();

@@ -76,7 +76,7 @@ namespace CaldaRio.App.Views
 
             var response = await HttpAdapter.GetAsync<JsonResponse>(
                 Settings.Servidor,
-                "buscar/eventos/" + string.Format("?id={0}", Settings.Operador.Id)
+                $"buscar/eventos/?id={Settings.Operador.Id}"
             );
 
             // Hidden before any alert so the loading overlay does not cover it.

@@ -63,7 +63,7 @@ namespace CaldaRio.App.Views
             // The loading dialog is hidden right after the request, before any alert, so the two
             // never overlap.
             UserDialogs.Instance.ShowLoading("Conectando...");
-            var response = await HttpAdapter.GetAsync<JsonResponse>(Helpers.Settings.Servidor, "buscar/ingressos/" + $"?evento_id={evento.Id}");
+            var response = await HttpAdapter.GetAsync<JsonResponse>(Helpers.Settings.Servidor, $"buscar/ingressos/?evento_id={evento.Id}");
             UserDialogs.Instance.HideLoading();
             if (response == null)
             {

@@ -50,21 +50,21 @@ namespace CaldaRio.App.Views
                 DispositivoId = Plugin.DeviceInfo.CrossDeviceInfo.Current.Id
             };
 
-            var responseTask = await HttpAdapter.PostAsync<JsonResponse>(Settings.Servidor, "auth/login/", request);
+            var response = await HttpAdapter.PostAsync<JsonResponse>(Settings.Servidor, "auth/login/", request);
 
             // The loading overlay is hidden before any alert or navigation.
             UserDialogs.Instance.HideLoading();
 
             // A null response means the server could not be reached; a non-null failure shows the
             // server's own message instead.
-            if (responseTask != null)
+            if (response != null)
             {
-                if (!responseTask.IsSuccess)
-                    await DisplayAlert(null, responseTask.Message, "OK");
+                if (!response.IsSuccess)
+                    await DisplayAlert(null, response.Message, "OK");
                 else
                 {
                     // The operator is stored first because the switch reads the role from it.
-                    Settings.Operador = responseTask.Deserialize<Usuario>();
+                    Settings.Operador = response.Deserialize<Usuario>();
 
                     switch (Settings.Operador.Tipo)
                     {

@@ -46,18 +46,18 @@ namespace CaldaRio.App.Views
             UserDialogs.Instance.ShowLoading("Conectando...");
             await Task.Delay(1000);
 
-            var task = await HttpAdapter.PostAsync<JsonResponse>(Settings.Servidor, "buscar/vendas/", data);
+            var response = await HttpAdapter.PostAsync<JsonResponse>(Settings.Servidor, "buscar/vendas/", data);
             // The loading dialog is hidden before any alert is shown, so it never covers the print
             // prompt or an error message.
             UserDialogs.Instance.HideLoading();
 
             // A null result means the request got no usable response; a non-null result with
             // IsSuccess false carries a server message that is shown as is.
-            if (task != null)
+            if (response != null)
             {
-                if (task.IsSuccess)
+                if (response.IsSuccess)
                 {
-                    var relatorioFichaResponse = task.Deserialize<RelatorioFichaResponse>();
+                    var relatorioFichaResponse = response.Deserialize<RelatorioFichaResponse>();
                     var confirm = await DisplayAlert(null, "Imprimir relatório?", "Sim", "Não");
 
                     if (confirm)
@@ -209,7 +209,7 @@ namespace CaldaRio.App.Views
                     }
                 }
                 else
-                    await DisplayAlert(null, task.Message, "OK");
+                    await DisplayAlert(null, response.Message, "OK");
             }
             else
                 await DisplayAlert(null, "Não foi possível se conectar ao servidor. Tente novamente!", "OK");

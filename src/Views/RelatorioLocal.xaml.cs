@@ -44,7 +44,7 @@ namespace CaldaRio.App.Views
             // without a null check.
             var cardapio = App.db.FirstOrDefault<Cardapio>();
 
-            produtos = App.db.All<VendaProduto>().ToList<VendaProduto>();
+            produtos = App.db.All<VendaProduto>().ToList();
 
             // The screen list groups by name, description and payment type, so one product sold
             // for cash and for debit shows as two rows. Courtesies are kept here and tagged "

@@ -62,8 +62,6 @@ namespace CaldaRio.App.Views
 					return;
 				}
 
-				var _gerente = _senha.Nome;
-
 				var _lista_venda = await App.db.AllAsync<Venda>();
 
 				// The newest sale is the one with the latest DataVenda. The full table is loaded
@@ -73,11 +71,9 @@ namespace CaldaRio.App.Views
 
 				if (_venda != null)
 				{
-					var _modelo_pdv = _venda.VendaProduto;
-
 					// Only products with Status set are reprinted. _total counts this filtered
 					// list, so the "n/total" counters match the tickets actually printed.
-					var _modelo = _modelo_pdv.Where(x => x.Status).ToList();
+					var _modelo = _venda.VendaProduto.Where(x => x.Status).ToList();
 					// The connection is attempted first and then checked. A failed attempt falls
 					// through to the offer to open Configuracoes, and the loading dialog has not
 					// been shown yet, so nothing needs hiding.
@@ -97,9 +93,9 @@ namespace CaldaRio.App.Views
 					var _cardapio = await App.db.FirstOrDefaultAsync<Cardapio>();
 
 					var _printer = new Printer(App.device);
-                    // The return value is ignored. If the image cannot be read, _byte is passed to
+                    // The return value is ignored. If the image cannot be read, _logo is passed to
                     // PrintImage as whatever TryReadImage left in it.
-                    FileService.TryReadImage(_cardapio.UrlImagem, out byte[] _byte);
+                    FileService.TryReadImage(_cardapio.UrlImagem, out byte[] _logo);
 
 					int _total = _modelo.Count;
 					int _num = 1;
@@ -119,7 +115,7 @@ namespace CaldaRio.App.Views
 							{
 								if (_venda.AtivarSenhaProducao)
 								{
-									await _printer.PrintImage(_byte);
+									await _printer.PrintImage(_logo);
 									await _printer.PrintLineDivider();
 									foreach (var item in _agrupado)
 									{
@@ -168,7 +164,7 @@ namespace CaldaRio.App.Views
 									// The production copy repeats the customer copy with a
 									// "PRODUCAO" header. Any change to the customer block above
 									// should be mirrored here to keep both copies alike.
-									await _printer.PrintImage(_byte);
+									await _printer.PrintImage(_logo);
 									await _printer.PrintLineDivider();
 									await _printer.PrintCustom($"PRODUCAO", PrintFontSize.Normal, PrintAlignment.Center);
 									foreach (var item in _agrupado)
@@ -205,7 +201,7 @@ namespace CaldaRio.App.Views
 								}
 								else
 								{
-									await _printer.PrintImage(_byte);
+									await _printer.PrintImage(_logo);
 									await _printer.PrintLineDivider();
 									foreach (var item in _agrupado)
 									{
@@ -247,7 +243,7 @@ namespace CaldaRio.App.Views
 									// _venda.
 									foreach (var item in _modelo)
 									{
-										await _printer.PrintImage(_byte);
+										await _printer.PrintImage(_logo);
 										await _printer.PrintLineDivider();
 										await _printer.PrintCustom(item.Nome, PrintFontSize.Normal, PrintAlignment.Center);
 										await _printer.PrintCustom(item.Descricao, PrintFontSize.Normal, PrintAlignment.Center);
@@ -291,7 +287,7 @@ namespace CaldaRio.App.Views
 									_num = 1;
 									foreach (var item in _modelo)
 									{
-										await _printer.PrintImage(_byte);
+										await _printer.PrintImage(_logo);
 										await _printer.PrintLineDivider();
 										await _printer.PrintCustom("PRODUCAO", PrintFontSize.Normal, PrintAlignment.Center);
 										await _printer.PrintCustom(item.Nome, PrintFontSize.Normal, PrintAlignment.Center);
@@ -328,7 +324,7 @@ namespace CaldaRio.App.Views
 								{
 									foreach (var item in _modelo)
 									{
-										await _printer.PrintImage(_byte);
+										await _printer.PrintImage(_logo);
 										await _printer.PrintLineDivider();
 										await _printer.PrintCustom(item.Nome, PrintFontSize.Normal, PrintAlignment.Center);
 										await _printer.PrintCustom(item.Descricao, PrintFontSize.Normal, PrintAlignment.Center);
@@ -362,7 +358,7 @@ namespace CaldaRio.App.Views
 						}
 						else if (Settings.TipoFicha == TipoFicha.Aeroporto)
 						{
-							await _printer.PrintImage(_byte);
+							await _printer.PrintImage(_logo);
 							await _printer.PrintLineDivider();
 							foreach (var item in _agrupado)
 							{
@@ -421,7 +417,7 @@ namespace CaldaRio.App.Views
 					_modelo = null;
 					_cardapio = null;
 					_printer = null;
-					_byte = null;
+					_logo = null;
 				}
 				else
 				{
