@@ -102,6 +102,8 @@ namespace CaldaRio.Tests
             Assert.Empty(ListaPedidos.Pedidos);
             s.Run("tap Caldos", "tap Caldo Verde", "tap PEDIDOS");
             Assert.Contains("page: Confirmar", s.Run("tap CONFIRMAR"));
+            Assert.DoesNotContain("Recebido:", s.Run("show"));
+            Assert.Contains("label: Troco:\nlabel: R$ 8,00", s.Run("pick Forma Dinheiro", "type textRecebido 20", "show"));
         }
 
         [Fact]
@@ -160,9 +162,9 @@ namespace CaldaRio.Tests
             s.Sell("Caldos", "Dinheiro", "Caldo Verde", "Caldo Verde");
             var tela = s.Run("answer OK", "tap Admin", "answer 3333", "tap RELATÓRIO LOCAL", "show");
             Assert.Contains("0002 Caldo Verde", tela);
-            Assert.Contains("R$ 24,00", tela);
+            Assert.Contains("label: Vendas (R$):\nlabel: R$ 24,00", tela);
             Assert.Contains("Relatório impresso com sucesso!", s.Run("tap Imprimir", "answer Sim"));
-            Assert.Contains("RESUMO DE CAIXA", s.Printed());
+            Assert.Matches(@"RESUMO DE CAIXA[\s\S]*DINHEIRO\s+R\$ 24,00", s.Printed());
             Assert.Contains("page: Admin", s.Run("answer OK", "tap Fechar"));
         }
 
@@ -263,6 +265,12 @@ namespace CaldaRio.Tests
             s.Run("answer Sim");
             Assert.Equal(new[] { "2222", "3333" }, App.db.All<SenhaAdmin>().Select(x => x.Senha).OrderBy(x => x));
             Assert.Single(App.db.All<Impressora>());
+
+            s.Run("tap Sair", "answer Sim");
+            s.SignIn("bilheteria");
+            App.db.RemoveAllAsync<SenhaAdmin>().Wait();
+            s.Run("tap SINCRONIZAR", "answer Sim");
+            Assert.Equal(new[] { "2222", "3333" }, App.db.All<SenhaAdmin>().Select(x => x.Senha).OrderBy(x => x));
         }
 
         [Fact]
@@ -290,6 +298,10 @@ namespace CaldaRio.Tests
             var impresso = s.Printed(Session.Bilheteria);
             Assert.Equal(2, impresso.Split("Pista").Length - 1);
             Assert.Contains("R$ 50,00", impresso);
+            s.Run("answer OK", "tap Setor: Pista", "tap +", "pick Forma Cortesia");
+            Assert.Contains("Senha incorreta!", s.Run("tap Confirmar", "answer Sim", "answer 2222"));
+            Assert.Contains("Venda finalizada com sucesso!", s.Run("answer OK", "tap Confirmar", "answer Sim", "answer 3333"));
+            Assert.Contains("GERENTE: GERENTE MARIA", s.Printed(Session.Bilheteria));
             var relatorio = s.Post("buscar/vendas_ingressos/", new { OperadorId = 2, EventoId = 1, DataInicio = DateTime.Today.AddDays(-1), DataTermino = DateTime.Today.AddDays(1) });
             Assert.Equal(2, relatorio[0].GetProperty("Quantidade").GetInt32());
         }

@@ -118,6 +118,7 @@ namespace CaldaRio.Tests
             Assert.Contains("0001 Caldo Verde", local);
             Assert.Contains("0001 Refrigerante", local);
             Assert.DoesNotContain("Agua", local);
+            Assert.Contains("label: Cortesias (R$):\nlabel: R$ 6,00\nlabel: Cancelamentos vendas (R$):\nlabel: R$ 4,00", local);
 
             s.Run("tap Fechar", "tap ENVIAR DADOS", "answer Sim", "answer OK");
             var servidor = s.Post("buscar/vendas/", new { OperadorId = 1, DataInicio = DateTime.Today.AddDays(-1), DataTermino = DateTime.Today.AddDays(1) });
